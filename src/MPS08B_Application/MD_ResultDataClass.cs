@@ -109,4 +109,31 @@ namespace MPS08B_Application
         public double[] TotalDiagnosis { get; set; }
 
     }
+
+    /// <summary>
+    /// 1グループの演算項目です
+    /// </summary>
+    public class GroupItems
+    {
+        /// <summary>
+        /// 演算項目（チャネルと時間の組）です
+        /// </summary>
+        public List<Item> items { get; set; } = new List<Item>();
+
+        public class Item
+        {
+            /// <summary>
+            /// チャネル（0始まり）
+            /// </summary>
+            public int Channel { get; set; }
+            /// <summary>
+            /// 時間[ms]
+            /// </summary>
+            public UInt32 Time { get; set; }
+            /// <summary>
+            /// 取得値（data[0]を表示）
+            /// </summary>
+            public double[] data { get; set; }
+        }
+    }
 }
