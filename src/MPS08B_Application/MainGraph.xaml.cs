@@ -1,4 +1,3 @@
-using MPS08GA_Dll;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -249,6 +249,42 @@ namespace MPS08B_Application
                 ZoneArea[1].Dispose();
             }
             /// <summary>
+            /// Draws one overlay from a channel's monitor limits. Times are in ms (the X axis is
+            /// in s); -1 fills the arguments that a type does not use.
+            /// </summary>
+            public void Plot(PLOT_TYPE type, double x1, double x2, double y1, double y2)
+            {
+                double start = x1 * 0.001;
+                double width = (x2 - x1) * 0.001;
+                switch (type)
+                {
+                    case PLOT_TYPE.PLOT_RisingLine:
+                        RisingLine.PlotY(new double[] { y1, y1 }, start, width);
+                        break;
+                    case PLOT_TYPE.PLOT_FallingLine:
+                        FallingLine.PlotY(new double[] { y1, y1 }, start, width);
+                        break;
+                    case PLOT_TYPE.PLOT_MonitorLine:
+                        // A vertical line at x1 from y1 to y2.
+                        PointMonitorLine.PlotY(new double[] { y1, y2 }, start, 0);
+                        break;
+                    case PLOT_TYPE.PLOT_PeakArea:
+                        // The band between the two plots covers the whole height of the window.
+                        PeakArea[0].PlotY(new double[] { -PeakAreaHeight, -PeakAreaHeight }, start, width);
+                        PeakArea[1].PlotY(new double[] { PeakAreaHeight, PeakAreaHeight }, start, width);
+                        break;
+                    case PLOT_TYPE.PLOT_ZoneArea0:
+                    case PLOT_TYPE.PLOT_ZoneArea1:
+                    case PLOT_TYPE.PLOT_EjectArea:
+                        // The upper limit across the window, filled down to the base value.
+                        WaveformPlot area = (type == PLOT_TYPE.PLOT_EjectArea) ? EjectMonitorArea : ZoneArea[type == PLOT_TYPE.PLOT_ZoneArea0 ? 0 : 1];
+                        area.PlotY(new double[] { y2, y2 }, start, width);
+                        break;
+                }
+            }
+            const double PeakAreaHeight = 1000000;
+
+            /// <summary>
             /// false hides everything; true shows only the overlays enabled by the last
             /// SetAlarmFlag.
             /// </summary>

@@ -23,6 +23,7 @@ using System.Text;
 using System.Data;
 using System.Threading.Tasks;
 using Rectangle = System.Windows.Shapes.Rectangle;
+using BigMT;
 
 namespace MPS08B_Application
 {
@@ -2208,7 +2209,7 @@ namespace MPS08B_Application
                         if (message_display)
                             MessageBox.Show((string)FindResource("MW_PortStreamError"), "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation); break;
                 }
-                if (port_answer == TCPCommunicationClass.PORT_ERROR.FINE)
+                if (port_answer == TCPCommunicationClass.PORT_ERROR.PORT_OPEN_OK)
                 {
                     // Cleared so the next Settings click reads everything from the unit again.
                     SettingGetCheck = false;
@@ -2611,7 +2612,7 @@ namespace MPS08B_Application
                         int sel_num = 0;
                         // A clone, so mps08_data keeps the unit's current state for the compare in
                         // SettingDataChangeSet.
-                        MPSDataClass mpsTemp = mps08_data.Clone();
+                        MPSDataClass mpsTemp = mps08_data.Clone<MPSDataClass>();
 
                         // Quick start always writes file slot 0.
                         mpsTemp.module[0].fileNumber = (byte)sel_num;
@@ -2998,6 +2999,7 @@ namespace MPS08B_Application
         #region アラーム表示関係
         private void AlarmColorClearHandler(object sender, MouseButtonEventArgs e)
         {
+            AlarmClearClick(sender, e);
         }
         #endregion
 

@@ -395,9 +395,9 @@ namespace MPS08B_Application
                             DataUseFlag.Add(true);
                             editorWaveData.AxisValueChange(0, TimeSpanSec);
                             editorWaveData.SourceWaveAdd(SensorData[cnt], cnt, Interval);
+                            cnt++;
                         }
                     }
-                    cnt++;
 
                 }
 

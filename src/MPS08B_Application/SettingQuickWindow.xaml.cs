@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using MPSDataClass;
-using SettingsWindow;
+using static MPS08B_Application.MPSDataClass;
+using static MPS08B_Application.SettingsWindow;
 
 namespace MPS08B_Application
 {
