@@ -635,6 +635,8 @@ class DataFileSaveStreamClass : IDisposable
         _param.Append(SensorChannelRisingTime);
         _param.Append(SensorChannelFallingTime);
 
+        // A shot whose file was not started still holds the previous shot's names.
+        bool started = sw != null;
         // ** 計測終了処理 計測の保存フラグの設定別対応
         file_save_end();
 
@@ -644,7 +646,7 @@ class DataFileSaveStreamClass : IDisposable
 
         // If the waveform file was never created, there is no copy, no delete and no image. The
         // summary row is still written below.
-        if (File.Exists(now_txt))
+        if (started && File.Exists(now_txt))
         {
 
             // **  Settingからのセーブ管理モード

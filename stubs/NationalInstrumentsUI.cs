@@ -186,6 +186,7 @@ namespace NationalInstruments.UI
         public PlotFillMode FillMode { get; set; }
         public FillStyle FillToBaseStyle { get; set; }
         public Color FillToBaseColor { get; set; }
+        public double FillBaseValue { get; set; }
         public LineStyle LineStyle { get; set; }
         public PointStyle PointStyle { get; set; }
         public float LineWidth { get; set; } = 1;

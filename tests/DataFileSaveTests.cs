@@ -85,6 +85,23 @@ public class DataFileSaveTests : IDisposable
     }
 
     [Fact]
+    public void ShotThatWasNotStartedLeavesThePreviousShotsFileAlone()
+    {
+        var save = new DataFileSaveStreamClass();
+        save.SaveFlagSet(true, true, true, 1, false, false, false);
+        SaveShot(save, 0);
+
+        // The next shot is not saved (no disk space, or saving off) but ends with an alarm.
+        var status = new List<CH_STATUS>(new CH_STATUS[32]);
+        status[0] = new CH_STATUS { error_status = 1 };
+        var (alarm, image) = save.file_save_end(status, Channels(), "43", 0, 0, false);
+        Assert.True(alarm);
+        Assert.False(image);
+        Assert.False(File.Exists(AlarmFile));
+        Assert.True(File.Exists(AllFile));
+    }
+
+    [Fact]
     public void SaveNeedsAnExistingDataFolder()
     {
         var save = new DataFileSaveStreamClass();

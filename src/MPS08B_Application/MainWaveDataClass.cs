@@ -276,8 +276,9 @@ namespace MPS08B_Application
                     case PLOT_TYPE.PLOT_ZoneArea0:
                     case PLOT_TYPE.PLOT_ZoneArea1:
                     case PLOT_TYPE.PLOT_EjectArea:
-                        // The upper limit across the window, filled down to the base value.
+                        // The upper limit across the window, filled down to the lower limit.
                         WaveformPlot area = (type == PLOT_TYPE.PLOT_EjectArea) ? EjectMonitorArea : ZoneArea[type == PLOT_TYPE.PLOT_ZoneArea0 ? 0 : 1];
+                        area.FillBaseValue = y1;
                         area.PlotY(new double[] { y2, y2 }, start, width);
                         break;
                 }

@@ -1571,7 +1571,7 @@ namespace MPS08B_Application
                                     int p = 0;
                                     for (int i = 0; i < mD_ResultData.ItemDiagnosis.Length; i++)
                                     {
-                                        if (mD_ResultData.ItemDiagnosis[p] != null)
+                                        if (mD_ResultData.ItemDiagnosis[i] != null)
                                         {
                                             itemDiagnosis.Add(new Item { Label = "Group" + (i + 1).ToString(), TotalDiagnosis = mD_ResultData.TotalDiagnosis[p] });
                                             p++;
@@ -1609,7 +1609,7 @@ namespace MPS08B_Application
                                         k = !k;
                                     }
                                 }
-                                double mdv = double.IsNaN(mD_ResultData.TotalMD_Value) ? mD_ResultData.MD_Value[0] : mD_ResultData.TotalMD_Value;
+                                double mdv = double.IsNaN(mD_ResultData.TotalMD_Value) ? mD_ResultData.MD_Value.First(v => !double.IsNaN(v)) : mD_ResultData.TotalMD_Value;
                                 itemDiagnosisView = new ItemDiagnosis(itemDiagnosis, fileName, mdv);
                                 itemDiagnosisView.Show();
                             }
