@@ -616,9 +616,9 @@ namespace MPS08B_Application
             for (int ch = 0; ch < 32; ch++)
             {
                 // Module index from the channel: channel 13 (CH14) is in module 1. Channels of
-                // absent modules are skipped entirely.
+                // absent modules are skipped entirely, their entry in the file too.
                 byte module = (byte)(ch / 8);
-                if (!mps08_data.module[module].exist) continue;
+                if (!mps08_data.module[module].exist) { if (p < limitData.Count && ch == limitData[p].ch_number) p++; continue; }
 
                 bool registered = false;
                 if (p < limitData.Count && ch == limitData[p].ch_number)
@@ -2677,6 +2677,7 @@ namespace MPS08B_Application
                 admin = a.settingData;
                 IP_address_txt.Text = admin.IP_address;
                 DataPathTxt.Text = Path.GetFileName(admin.DataDirectory);
+                MainValueList.typicalDataItemSet(admin.TypicalValueSetting_0, admin.TypicalValueSetting_1);
             }
 
             // The rotate time is sent whenever the dialog sets RotateSetFlag, independent of
@@ -3295,7 +3296,7 @@ namespace MPS08B_Application
                     }
                     if (monitor.SectionAverage.Time.min <= nowTime && nowTime <= monitor.SectionAverage.Time.max)
                     {
-                        sectionAverageIntegral += value;
+                        sectionAverageIntegral += value * samplingTime;
                         // The first sample in the window only starts the sum, because SectionTime
                         // is still 0 at that point.
                         if (SectionTime != 0)

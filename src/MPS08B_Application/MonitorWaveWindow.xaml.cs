@@ -97,6 +97,8 @@ namespace MPS08B_Application
         private List<List<double>> SensorData = new List<List<double>>();                           //選択したCHのデータ(ファイル数分)
 
         private List<bool> DataUseFlag = new List<bool>();
+        // FileListBox index of each file kept in SensorData.
+        private List<int> DataFileNo = new List<int>();
 
 
         private List<double> SensorAverage = new List<double>();
@@ -302,11 +304,11 @@ namespace MPS08B_Application
             {
                 return;
             }
-            // Check box states are copied by index, so DataUseFlag[i] matches
-            // FileListBox.Items[i].
+            // Check box states are copied through DataFileNo, since skipped files keep their
+            // place in FileListBox.
             for (int filecnt = 0; filecnt < DataUseFlag.Count(); filecnt++)
             {
-                DataUseFlag[filecnt] = (bool)((CheckBox)FileListBox.Items[filecnt]).IsChecked;
+                DataUseFlag[filecnt] = (bool)((CheckBox)FileListBox.Items[DataFileNo[filecnt]]).IsChecked;
             }
 
             Deviation(sel_ch);
@@ -356,6 +358,7 @@ namespace MPS08B_Application
         {
             SensorData.Clear();
             DataUseFlag.Clear();
+            DataFileNo.Clear();
             editorWaveData.SourceWaveClear();
 
             int cnt = 0;
@@ -393,6 +396,7 @@ namespace MPS08B_Application
 
                             SensorData.Add(readData);
                             DataUseFlag.Add(true);
+                            DataFileNo.Add(fileCnt);
                             editorWaveData.AxisValueChange(0, TimeSpanSec);
                             editorWaveData.SourceWaveAdd(SensorData[cnt], cnt, Interval);
                             cnt++;
@@ -439,7 +443,7 @@ namespace MPS08B_Application
                         {
                             int sel_ch = (block * 8) + channel;
                             avg_header_label[channel] = false;
-                            FileChannelDataMake(sel_ch);
+                            FileChannelDataMake(sel_ch, false);
                             if (SensorAverage.Count > 0)
                             {
                                 if (SensorAverage.Count > size)
