@@ -185,7 +185,7 @@ namespace MPS08B_Application
             init_file_class.AlarmChannelDisplay = admin.AlarmChannelDisplay;
             xmlSave<InitFileClass>(init_file, init_file_class);
         }
-        void xmlSave<T>(string FileName, T obj)
+        internal void xmlSave<T>(string FileName, T obj)
         {
             // Overwrites the whole file as UTF-8 without a byte-order mark. xmlOpen reads it back
             // with the same encoding.
@@ -200,7 +200,7 @@ namespace MPS08B_Application
         /// deserialize. Errors from opening the file itself are not caught here and reach the
         /// caller.
         /// </summary>
-        T xmlOpen<T>(string FileName)
+        internal T xmlOpen<T>(string FileName)
         {
             using (StreamReader sr = new StreamReader(FileName, new UTF8Encoding(false)))
             using (XmlReader reader = XmlReader.Create(sr))

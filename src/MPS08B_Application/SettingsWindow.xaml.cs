@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
-using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Serialization;
@@ -107,7 +106,7 @@ namespace MPS08B_Application
             }
             else if (item.Tag is string path)
             {
-                ModuleClass.FileData[] data = xmlArrayOpen<ModuleClass.FileData>(path);
+                ModuleClass.FileData[] data = main.xmlOpen<ModuleClass.FileData[]>(path);
                 if (data != null && data.Length == 4)
                     FileDataSet(data);
             }
@@ -238,31 +237,12 @@ namespace MPS08B_Application
 
         #region XML files
         /// <summary>
-        /// Writes the list as an array of T (UTF-8 without a byte-order mark); xmlArrayOpen reads
-        /// it back.
+        /// Writes the list as an array of T through MainWindow.xmlSave; opening a file reads it
+        /// back through MainWindow.xmlOpen.
         /// </summary>
         public void xmlArraySave<T>(string fileName, ArrayList list)
         {
-            using (StreamWriter sw = new StreamWriter(fileName, false, new UTF8Encoding(false)))
-            {
-                new XmlSerializer(typeof(T[])).Serialize(sw, list.ToArray(typeof(T)));
-            }
-        }
-
-        private T[] xmlArrayOpen<T>(string fileName)
-        {
-            try
-            {
-                using (StreamReader sr = new StreamReader(fileName, new UTF8Encoding(false)))
-                {
-                    return (T[])new XmlSerializer(typeof(T[])).Deserialize(sr);
-                }
-            }
-            catch
-            {
-                MessageBox.Show("Xml file Error.");
-                return null;
-            }
+            main.xmlSave(fileName, (T[])list.ToArray(typeof(T)));
         }
 
         /// <summary>
