@@ -98,8 +98,8 @@ class DataFileSaveStreamClass : IDisposable
         if(f<1000000)
         {
             byte[] c = new byte[8];
-            // Adding 0.005 before scaling rounds non-negative values to hundredths.
-            int i = (int)((f + 0.005f) * 100f);
+            // Adding 0.005 away from zero before scaling rounds to hundredths.
+            int i = (int)((f + (f < 0 ? -0.005f : 0.005f)) * 100f);
             if(i<0)
             {
                 out_s += "-";

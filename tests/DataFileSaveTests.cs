@@ -34,12 +34,12 @@ public class DataFileSaveTests : IDisposable
         return flags;
     }
 
-    (bool, bool) SaveShot(DataFileSaveStreamClass save, uint alarmStatus)
+    (bool, bool) SaveShot(DataFileSaveStreamClass save, uint alarmStatus, float peak = 2.5f)
     {
         Assert.True(save.file_save_start(Shot, "MOLD", 42, Shot, dir, 12345, 1, Channels(), 0));
         save.file_save_data(new StringBuilder("0.000,1.00,2.00,\r\n0.001,1.50,2.50,\r\n"));
         var status = new List<CH_STATUS>(new CH_STATUS[32]);
-        status[2] = new CH_STATUS { error_status = alarmStatus, peak = 2.5f };
+        status[2] = new CH_STATUS { error_status = alarmStatus, peak = peak };
         return save.file_save_end(status, Channels(), "42", 4, 1.5f, false);
     }
 
@@ -82,6 +82,16 @@ public class DataFileSaveTests : IDisposable
         Assert.False(File.Exists(AllFile));
         Assert.False(File.Exists(AlarmFile));
         Assert.Contains(",42,-,,OK,", File.ReadAllLines(Summary)[1]);
+    }
+
+    [Fact]
+    public void NegativeValueRoundsAwayFromZeroInTheSummaryRow()
+    {
+        var save = new DataFileSaveStreamClass();
+        save.SaveFlagSet(false, true, false, 0, false, false, false);
+        SaveShot(save, 0, -1.5f);
+
+        Assert.Contains(",-1.50,", File.ReadAllLines(Summary)[1]);
     }
 
     [Fact]

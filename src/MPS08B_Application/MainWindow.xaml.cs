@@ -1800,6 +1800,7 @@ namespace MPS08B_Application
             // therefore skips the settings window, and the base wave is loaded only at the end of
             // this method.
             InitFileOpen();
+            for (int i = 0; i < 32; i++) ColorRefresh(i);
             #endregion
             g0.viewFitHandlerGetValue = new MainGraph.ViewFitHandlerGetValue(ViewFitHandlerGetValue);
             g1.viewFitHandlerGetValue = new MainGraph.ViewFitHandlerGetValue(ViewFitHandlerGetValue);
@@ -3297,11 +3298,10 @@ namespace MPS08B_Application
                     if (monitor.SectionAverage.Time.min <= nowTime && nowTime <= monitor.SectionAverage.Time.max)
                     {
                         sectionAverageIntegral += value * samplingTime;
-                        // The first sample in the window only starts the sum, because SectionTime
-                        // is still 0 at that point.
+                        SectionTime += samplingTime;
+                        // SectionTime counts this sample before the division.
                         if (SectionTime != 0)
                             sectionAverage = sectionAverageIntegral / SectionTime;
-                        SectionTime += samplingTime;
                     }
                     if (monitor.SectionIntegral.Time.min <= nowTime && nowTime <= monitor.SectionIntegral.Time.max)
                     {
