@@ -24,7 +24,7 @@ namespace MPS08B_Application
         private const int GROUP_MAX = 32;
         private const int CHANNEL_MAX = 32;
         /// <summary>
-        /// Flash place of the settings: a 4-byte length, then the same XML as the settings file.
+        /// Flash place of the unit space: a 4-byte length, then the same XML as the settings file.
         /// Chosen after the limit-wave area (0x90780000 + 8 * 0xEC000); the firmware must keep it free.
         /// </summary>
         private const uint MT_FlashAddress = 0x90F00000;
@@ -145,21 +145,57 @@ namespace MPS08B_Application
             }
         }
 
-        private static byte[] ToXml(List<MT_Channel> list)
+        /// <summary>
+        /// The settings file and the flash hold the unit space as made while the grid still shows
+        /// its items; otherwise the grid's items alone.
+        /// </summary>
+        private byte[] ToXml(List<MT_Channel> list)
+        {
+            var items = new MT_BaseData { ChannelList = list };
+            bool made = baseData.DataEnable && ToXml(items).SequenceEqual(ToXml(new MT_BaseData { ChannelList = baseData.ChannelList }));
+            return ToXml(made ? baseData : items);
+        }
+
+        private static byte[] ToXml(MT_BaseData bd)
         {
             using (var ms = new MemoryStream())
             {
-                new XmlSerializer(typeof(List<MT_Channel>)).Serialize(ms, list);
+                new XmlSerializer(typeof(MT_BaseData)).Serialize(ms, bd);
                 return ms.ToArray();
             }
         }
 
-        private static List<MT_Channel> FromXml(byte[] xml)
+        /// <summary>
+        /// Puts a stored unit space in use: the rows follow its items, and its models are made
+        /// again from the stored samples.
+        /// </summary>
+        private void UseStoredXml(byte[] xml)
         {
+            MT_BaseData bd;
             using (var ms = new MemoryStream(xml))
             {
-                return (List<MT_Channel>)new XmlSerializer(typeof(List<MT_Channel>)).Deserialize(ms);
+                bd = (MT_BaseData)new XmlSerializer(typeof(MT_BaseData)).Deserialize(ms);
             }
+            ChannelsToRows(bd.ChannelList);
+            // Items stored alone (DataEnable false) have no models.
+            bool made = bd.DataEnable;
+            bd.DataEnable = made && bd.GroupNumberList.Select(gn => bd.EachGroupData[gn])
+                .Concat(bd.GroupCount > 1 ? new[] { bd.TotalGroupData } : new MT_Method_Class[0])
+                .All(mt => { mt.MakeDiagnosisItems(); return mt.MakeCorrelation(); });
+            SetBaseData(bd, made);
+        }
+
+        /// <summary>
+        /// The unit space in use and the status shown; one made (or stored as made) that is not
+        /// enabled gives the make error.
+        /// </summary>
+        private bool SetBaseData(MT_BaseData bd, bool made)
+        {
+            baseData = bd;
+            StatusTxt.Text = bd.DataEnable ? "MT_Enable" : "MT_Disable";
+            ResultButton.IsEnabled = bd.DataEnable;
+            if (made && !bd.DataEnable) Message("MT_Msg_MakeError");
+            return bd.DataEnable;
         }
 
         private void Message(string key)
@@ -330,11 +366,7 @@ namespace MPS08B_Application
             task.Wait();
             if (CancelFlag) return false;
 
-            baseData = MakeBaseData(list, read);
-            StatusTxt.Text = baseData.DataEnable ? "MT_Enable" : "MT_Disable";
-            ResultButton.IsEnabled = baseData.DataEnable;
-            if (!baseData.DataEnable) Message("MT_Msg_MakeError");
-            return baseData.DataEnable;
+            return SetBaseData(MakeBaseData(list, read), true);
         }
 
         /// <summary>
@@ -417,7 +449,7 @@ namespace MPS08B_Application
             {
                 try
                 {
-                    ChannelsToRows(FromXml(File.ReadAllBytes(dialog.FileName)));
+                    UseStoredXml(File.ReadAllBytes(dialog.FileName));
                 }
                 catch
                 {
@@ -427,7 +459,8 @@ namespace MPS08B_Application
         }
 
         /// <summary>
-        /// Writes the settings-file XML to the controller flash, after its length.
+        /// Writes the settings-file XML to the controller flash, after its length, so the controller
+        /// judges each shot by the same unit space.
         /// </summary>
         private void MPS_FileWriteClick(object sender, RoutedEventArgs e)
         {
@@ -461,7 +494,7 @@ namespace MPS08B_Application
                     return;
                 }
                 byte[] xml = mainWindow.SpecialDataRead(MT_FlashAddress + 4, length).Take((int)length).ToArray();
-                ChannelsToRows(FromXml(xml));
+                UseStoredXml(xml);
             }
             catch
             {
