@@ -339,11 +339,8 @@ namespace MPS08B_Application
 
             #region  波形表示チェック
 
-            // ColorRefresh runs after lineColor has taken the stored colours, so both graphs and
-            // the value list pick them up.
             for (int i = 0; i < 32; i++)
             {
-                ColorRefresh(i);
                 g0.waveScreen.ch_chk[i].IsChecked = (init_file_class.WaveDisplayCheck0 & ((int)1 << i)) != 0;
                 g1.waveScreen.ch_chk[i].IsChecked = (init_file_class.WaveDisplayCheck1 & ((int)1 << i)) != 0;
             }
@@ -1800,6 +1797,8 @@ namespace MPS08B_Application
             // therefore skips the settings window, and the base wave is loaded only at the end of
             // this method.
             InitFileOpen();
+            // The stored colours, or lineColor's own when init.xml gave none, reach both graphs
+            // and the value list.
             for (int i = 0; i < 32; i++) ColorRefresh(i);
             #endregion
             g0.viewFitHandlerGetValue = new MainGraph.ViewFitHandlerGetValue(ViewFitHandlerGetValue);
