@@ -700,8 +700,12 @@ public class CommandClass
         }
         if (amari > 0)
         {
-            // Unlike the loop above, a null tail reply is passed straight to AddRange.
+            // As in the loop above, an unanswered tail gives null.
             var data = CustomDataRead(module_id, (ushort)amari, address);
+            if (data == null)
+            {
+                return null;
+            }
 
             result.AddRange(data);
 
@@ -878,68 +882,75 @@ public class CommandClass
             return;
         }
         GCHandle gCHandle2 = GCHandle.Alloc(data, GCHandleType.Pinned);
-        switch (cmd)
+        // A handler that throws still releases the pinned buffer.
+        try
         {
-            case 272:
-                if (TryReadStructure(data, gCHandle2, out CMD_10_Identification c10))
-                    cmd_10_ID_receive(c10);
-                break;
-            case 289:
-                if (TryReadStructure(data, gCHandle2, out CMD_21_System c21))
-                    cmd_21_System_receive(c21);
-                break;
-            case 290:
-                if (TryReadStructure(data, gCHandle2, out CMD_22_ModuleSetting c22))
-                    cmd_22_module_info_receive(c22);
-                break;
-            case 291:
-                if (TryReadStructure(data, gCHandle2, out CMD_23_FileSetting c23))
-                    cmd_23_fileSet_receive(c23);
-                break;
-            case 292:
-                if (TryReadStructure(data, gCHandle2, out CMD_24_ChannelSetting c24))
-                    cmd_24_ch_setting_receive(c24);
-                break;
-            case 293:
-                if (TryReadStructure(data, gCHandle2, out CMD_25_IOSetting c25))
-                    cmd_25_io_setting_receive(c25);
-                break;
-            case 306:
-                if (TryReadStructure(data, gCHandle2, out CMD_32_Shot c32))
-                    cmd_32_shot_receive(c32);
-                break;
-            case 320:
-                if (TryReadStructure(data, gCHandle2, out CMD_40_Time c40))
-                    cmd_40_time_receive(c40);
-                break;
-            case 336:
-                if (TryReadStructure(data, gCHandle2, out CMD_50_PortAndDAC c50))
-                    cmd_50_io_port_receive(c50);
-                break;
-            case 352:
-                if (TryReadStructure(data, gCHandle2, out CMD_60_ShotMessage c60))
-                    cmd_60_shotMessage_receive(c60);
-                break;
-            case 65265:
-                if (TryReadStructure(data, gCHandle2, out CMD_F1_RAM cF1))
-                    cmd_F1_CustomDataAccess_receive(cF1);
-                break;
-            case 65268:
-                if (TryReadStructure(data, gCHandle2, out CMD_F4_MAC_Address cF4))
-                    cmd_F4_GetmacAddressData(cF4);
-                break;
-            case 65269:
-                if (TryReadStructure(data, gCHandle2, out CMD_F5_USB_Test cF5))
-                    cmd_F5_USBTest_receive(cF5);
-                break;
-            case 305:
-                break;
-            case 480:
-                break;
-            case 481:
-                break;
+            switch (cmd)
+            {
+                case 272:
+                    if (TryReadStructure(data, gCHandle2, out CMD_10_Identification c10))
+                        cmd_10_ID_receive(c10);
+                    break;
+                case 289:
+                    if (TryReadStructure(data, gCHandle2, out CMD_21_System c21))
+                        cmd_21_System_receive(c21);
+                    break;
+                case 290:
+                    if (TryReadStructure(data, gCHandle2, out CMD_22_ModuleSetting c22))
+                        cmd_22_module_info_receive(c22);
+                    break;
+                case 291:
+                    if (TryReadStructure(data, gCHandle2, out CMD_23_FileSetting c23))
+                        cmd_23_fileSet_receive(c23);
+                    break;
+                case 292:
+                    if (TryReadStructure(data, gCHandle2, out CMD_24_ChannelSetting c24))
+                        cmd_24_ch_setting_receive(c24);
+                    break;
+                case 293:
+                    if (TryReadStructure(data, gCHandle2, out CMD_25_IOSetting c25))
+                        cmd_25_io_setting_receive(c25);
+                    break;
+                case 306:
+                    if (TryReadStructure(data, gCHandle2, out CMD_32_Shot c32))
+                        cmd_32_shot_receive(c32);
+                    break;
+                case 320:
+                    if (TryReadStructure(data, gCHandle2, out CMD_40_Time c40))
+                        cmd_40_time_receive(c40);
+                    break;
+                case 336:
+                    if (TryReadStructure(data, gCHandle2, out CMD_50_PortAndDAC c50))
+                        cmd_50_io_port_receive(c50);
+                    break;
+                case 352:
+                    if (TryReadStructure(data, gCHandle2, out CMD_60_ShotMessage c60))
+                        cmd_60_shotMessage_receive(c60);
+                    break;
+                case 65265:
+                    if (TryReadStructure(data, gCHandle2, out CMD_F1_RAM cF1))
+                        cmd_F1_CustomDataAccess_receive(cF1);
+                    break;
+                case 65268:
+                    if (TryReadStructure(data, gCHandle2, out CMD_F4_MAC_Address cF4))
+                        cmd_F4_GetmacAddressData(cF4);
+                    break;
+                case 65269:
+                    if (TryReadStructure(data, gCHandle2, out CMD_F5_USB_Test cF5))
+                        cmd_F5_USBTest_receive(cF5);
+                    break;
+                case 305:
+                    break;
+                case 480:
+                    break;
+                case 481:
+                    break;
+            }
         }
-        gCHandle2.Free();
+        finally
+        {
+            gCHandle2.Free();
+        }
     }
 
     /// <summary>

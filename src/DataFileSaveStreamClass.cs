@@ -258,7 +258,13 @@ class DataFileSaveStreamClass : IDisposable
 
             result = true;
         }
-        catch (Exception) { sw_param = null; }
+        catch (Exception)
+        {
+            // The writer is closed so the summary file is not left locked; a flush that fails
+            // again is dropped with it.
+            try { if (sw_param != null) sw_param.Dispose(); } catch (Exception) { }
+            sw_param = null;
+        }
         // パラメータのフラグを記憶しておく。次回ハンドリングに利用
         for (int ch = 0; ch < 32; ch++)
         {
@@ -462,7 +468,13 @@ class DataFileSaveStreamClass : IDisposable
 
 
         }
-        catch (Exception) { sw = null; return false; }
+        catch (Exception)
+        {
+            // The writer is closed so the waveform file is not left locked.
+            try { if (sw != null) sw.Dispose(); } catch (Exception) { }
+            sw = null;
+            return false;
+        }
 
         return result;
     }

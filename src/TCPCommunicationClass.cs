@@ -43,10 +43,17 @@ public class TCPCommunicationClass : IDisposable
             GCHandle pinnedPacket = GCHandle.Alloc(sendBytes, GCHandleType.Pinned);
             Marshal.StructureToPtr(obj, pinnedPacket.AddrOfPinnedObject(), false);
 
-            bool retval = tcp_send(sendBytes);
-            pinnedPacket.Free();
+            // The buffer is released even when the send or the reply handler throws.
+            try
+            {
+                bool retval = tcp_send(sendBytes);
 
-            return retval;
+                return retval;
+            }
+            finally
+            {
+                pinnedPacket.Free();
+            }
         }
     }
 

@@ -81,7 +81,7 @@ class ViewDivideSetting
                                         g0_width  = 3,
                                         g0_height = 1,
                                         g1_x      = 0,
-                                        g1_y      = 3,
+                                        g1_y      = 2,
                                         g1_width  = 3,
                                         g1_height = 1,
                                         g1_visible  = Visibility.Visible,

@@ -457,14 +457,14 @@ public class WaveDataClass : IDisposable
     }
 
     /// <summary>
-    /// Replaces channel ch's baseline; ch must be 0..31. The capacity is set from data.Count before
-    /// the plot is re-added.
+    /// Replaces channel ch's baseline; ch must be 0..31. The capacity is set from data.Count and the
+    /// two lead-in points before the plot is re-added.
     /// </summary>
     public void BaseWavePlot(int ch, List<double> data, int samplingInterval, int delayTime)
     {
         MainWaveformGraph.Plots.Remove(BasePlot[ch]);
         BasePlot[ch].ClearData();
-        BasePlot[ch].HistoryCapacity = data.Count;
+        BasePlot[ch].HistoryCapacity = data.Count + 2;
         MainWaveformGraph.Plots.Add(BasePlot[ch]);
         BaseSamplingTime = samplingInterval;
         BaseData[ch] = new double[data.Count];

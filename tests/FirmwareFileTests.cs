@@ -10,11 +10,14 @@ public class FirmwareFileTests
         return path;
     }
 
-    [Fact]
-    public void IntelHexGivesStartAddressAndBytes()
+    [Theory]
+    // Linear address 0x0800, two data records with a gap of one byte, end of file; then the
+    // same records with the higher one first.
+    [InlineData(":020000040800F2\r\n:0300000001020300\r\n:02000400AABB00\r\n:00000001FF\r\n")]
+    [InlineData(":020000040800F2\r\n:02000400AABB00\r\n:0300000001020300\r\n:00000001FF\r\n")]
+    public void IntelHexGivesStartAddressAndBytes(string text)
     {
-        // Linear address 0x0800, two data records with a gap of one byte, end of file.
-        string path = Write(":020000040800F2\r\n:0300000001020300\r\n:02000400AABB00\r\n:00000001FF\r\n");
+        string path = Write(text);
         try
         {
             Assert.True(new intel_mot_fileChange().intel_format_file_change(path, out uint start, out byte[] data));
@@ -24,11 +27,14 @@ public class FirmwareFileTests
         finally { File.Delete(path); }
     }
 
-    [Fact]
-    public void MotorolaFileGivesStartAddressAndBytes()
+    [Theory]
+    // S3 records at 0x08000010 and 0x08000014, then the termination record; then the higher
+    // record first.
+    [InlineData("S00600004844521B\nS3080800001011223300\nS30708000014445500\nS70508000000F2\n")]
+    [InlineData("S00600004844521B\nS30708000014445500\nS3080800001011223300\nS70508000000F2\n")]
+    public void MotorolaFileGivesStartAddressAndBytes(string text)
     {
-        // S3 records at 0x08000010 and 0x08000014, then the termination record.
-        string path = Write("S00600004844521B\nS3080800001011223300\nS30708000014445500\nS70508000000F2\n");
+        string path = Write(text);
         try
         {
             Assert.True(new intel_mot_fileChange().mot_format_file_change(path, out uint start, out byte[] data));

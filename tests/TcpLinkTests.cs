@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using Xunit;
 
@@ -59,6 +62,56 @@ public class TcpLinkTests
             }
             tcp.PortClose();
             Assert.False(tcp.IsPortOpen());
+        }
+        finally
+        {
+            tcp.Dispose();
+            cmd.Stop();
+            data.Stop();
+        }
+    }
+
+    [Fact]
+    public void DataReadCollectsWholeBlocksAndGivesNullForAnUnansweredTail()
+    {
+        TcpListener cmd = Listen(55500), data = Listen(55501);
+        var tcp = new TCPCommunicationClass();
+        try
+        {
+            Assert.Equal(TCPCommunicationClass.PORT_ERROR.PORT_OPEN_OK, tcp.PortOpen("127.0.0.1"));
+            using (TcpClient device = cmd.AcceptTcpClient())
+            using (data.AcceptTcpClient())
+            {
+                // CommandClass joined as MainWindow joins it (its link and the reply handler),
+                // without the window that WPF would need.
+                var command = (CommandClass)FormatterServices.GetUninitializedObject(typeof(CommandClass));
+                typeof(CommandClass).GetField("tcpCom", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(command, tcp);
+                tcp.data_analysis = command.CommandReceiveAnalysis;
+
+                // The controller answers two F1 reads, each with a full 512-byte block of its
+                // number, then falls silent.
+                var answer = new Thread(() =>
+                {
+                    NetworkStream stream = device.GetStream();
+                    for (byte block = 1; block <= 2; block++)
+                    {
+                        var frame = new byte[528];
+                        int read = 0;
+                        while (read < frame.Length) read += stream.Read(frame, read, frame.Length - read);
+                        for (int i = 16; i < frame.Length; i++) frame[i] = block;
+                        stream.Write(frame, 0, frame.Length);
+                    }
+                });
+                answer.Start();
+                int progress = 0;
+                List<byte> bytes = command.DataRead(0, 0x90F00000, 600, ref progress);
+                answer.Join();
+                Assert.Equal(1024, bytes.Count);
+                Assert.Equal(1, bytes[511]);
+                Assert.Equal(2, bytes[512]);
+
+                Assert.Null(command.DataRead(0, 0x90F00000, 100, ref progress));
+            }
         }
         finally
         {

@@ -164,9 +164,9 @@ class intel_mot_fileChange
                 switch (type)
                 {
                     case 0: //データ
-                        // The start is taken from the first data record met in file order, with
-                        // the current upper address added.
-                        if (start_address == UInt32.MaxValue) { start_address = dt_adrs + (uint)up_adr; }
+                        // The start is the lowest data record address, with the current upper
+                        // address added, whatever the record order.
+                        if ((dt_adrs + up_adr) < start_address) { start_address = dt_adrs + (uint)up_adr; }
                         // end_adrs is one past the last byte. A record ":10 0100 00" under upper
                         // 0x10000 gives start 0x10100 and end 0x10110, so 16 bytes.
                         if ((dt_cnt + dt_adrs + up_adr) > end_adrs){ end_adrs = dt_cnt + dt_adrs + up_adr; }
@@ -279,9 +279,9 @@ class intel_mot_fileChange
 
         //終了アドレスの探索
         UInt32 end_adrs = 0;
-        // Scans from the last line back and stops at the first data record it finds. That record's
-        // address decides the end.
-        for (int index = file_list.Length - 1; 0 < index; index--)
+        // Scans every line from the last back. The highest record end decides the end, whatever
+        // the record order.
+        for (int index = file_list.Length - 1; 0 <= index; index--)
         {
             if (!string.IsNullOrEmpty(file_list[index]))
             {
@@ -291,20 +291,17 @@ class intel_mot_fileChange
                 {
                     // The result is one past the last data byte. S1 count 0x13 at 0x1000 gives 19
                     // - 2 address - 1 checksum = 16 bytes, so the end is 0x1010.
-                    end_adrs = Convert.ToUInt32(file_list[index].Substring(4, 4), 16) + (uint)(size - 3);
-                    break;
+                    end_adrs = Math.Max(end_adrs, Convert.ToUInt32(file_list[index].Substring(4, 4), 16) + (uint)(size - 3));
                 }
                 else if (data_type == "S2")
                 {
                     // An S2 address takes 3 bytes, so the data count is size - 4.
-                    end_adrs = Convert.ToUInt32(file_list[index].Substring(4, 6), 16) + (uint)(size - 4);
-                    break;
+                    end_adrs = Math.Max(end_adrs, Convert.ToUInt32(file_list[index].Substring(4, 6), 16) + (uint)(size - 4));
                 }
                 else if (data_type == "S3")
                 {
                     // An S3 address takes 4 bytes, so the data count is size - 5.
-                    end_adrs = Convert.ToUInt32(file_list[index].Substring(4, 8), 16) + (uint)(size - 5);
-                    break;
+                    end_adrs = Math.Max(end_adrs, Convert.ToUInt32(file_list[index].Substring(4, 8), 16) + (uint)(size - 5));
                 }
             }
         }

@@ -686,6 +686,12 @@ namespace MPS08B_Application
                     uint address = 0x90780000 + module_ch * 0xEC000;
                     int n = 0;
                     List<byte> header = cmdClass.DataRead(module, address, 16, ref n);
+                    // An unanswered read ends the job, as a failed firmware send does.
+                    if (header == null)
+                    {
+                        System.Windows.Forms.MessageBox.Show("Error");
+                        return;
+                    }
                     // Little-endian fields, in the same order MonitorWaveRegistFunction writes
                     // them.
                     waves[ch].data_count = header[3] << 24 | header[2] << 16 | header[1] << 8 | header[0];
@@ -755,7 +761,12 @@ namespace MPS08B_Application
                         int n = 0;
                         // 8 bytes per point: a 4-byte upper float and then a 4-byte lower float.
                         // The shared count is used for every present channel.
-                        byte[] raw = cmdClass.DataRead(module, address, (uint)(dataCount * 8), ref n).ToArray();
+                        byte[] raw = cmdClass.DataRead(module, address, (uint)(dataCount * 8), ref n)?.ToArray();
+                        if (raw == null)
+                        {
+                            System.Windows.Forms.MessageBox.Show("Error");
+                            return;
+                        }
                         waves[ch].UpperData = new float[dataCount];
                         waves[ch].LowerData = new float[dataCount];
                         int pos = 0;
