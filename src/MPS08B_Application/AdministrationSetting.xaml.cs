@@ -124,17 +124,19 @@ namespace MPS08B_Application
         {
             if (this.CloseResult)
             {
-                // IP_3 holds the first octet, so the fields are joined from high to low.
-                settingData.IP_address = IP_3.Value.ToString() + "." + IP_2.Value.ToString() + "." + IP_1.Value.ToString() + "." + IP_0.Value.ToString();
+                // IP_3 holds the first octet, so the fields are joined from high to low. A cleared
+                // field keeps the previous address.
+                if (IP_3.Value.HasValue && IP_2.Value.HasValue && IP_1.Value.HasValue && IP_0.Value.HasValue)
+                    settingData.IP_address = IP_3.Value.ToString() + "." + IP_2.Value.ToString() + "." + IP_1.Value.ToString() + "." + IP_0.Value.ToString();
                 settingData.DataDirectory = DataDirTxt.Text;
                 settingData.MT_SettingsDirectory = MT_SettingsTxt.Text;
                 settingData.MT_UnitSpaceDirectory = MT_UnitSpaceTxt.Text;
                 settingData.FileSettingsDirectory = FileSettings.Text;
-                // Value is a nullable decimal. .Value throws if a field was cleared, and the cast
-                // to int drops any fraction.
-                settingData.SpaceValue = (int)SpaceDecimal.Value.Value;
-                settingData.rotateHour = (int)rotateHourDec.Value.Value;
-                settingData.RotateMinute = (int)RotateMinuteDec.Value.Value;
+                // Value is a nullable decimal. A cleared field keeps the previous value, and the
+                // cast to int drops any fraction.
+                settingData.SpaceValue = (int)SpaceDecimal.Value.GetValueOrDefault(settingData.SpaceValue);
+                settingData.rotateHour = (int)rotateHourDec.Value.GetValueOrDefault(settingData.rotateHour);
+                settingData.RotateMinute = (int)RotateMinuteDec.Value.GetValueOrDefault(settingData.RotateMinute);
                 settingData.Password = PasswordTxt.Text;
                 // IsChecked.Value throws if a check box is ever in the indeterminate state.
                 settingData.QuickStartEnable = QuckStartEnableCheck.IsChecked.Value;

@@ -12,7 +12,8 @@ namespace MPS08B_Application
     class EditorWaveDataClass : WaveDataClass
     {
         /// <summary>
-        /// The source wave plots are not disposed by Free, only cleared and hidden.
+        /// The source wave plots are not disposed by Free; SourceWaveClear takes them off the graph
+        /// and disposes them.
         /// </summary>
         private List<WaveformPlot> SourceWave = new List<WaveformPlot>();
         private WaveformPlot StandardDeviationUpDataPlot { get; } = new WaveformPlot();
@@ -32,8 +33,8 @@ namespace MPS08B_Application
             SensorAvgDataPlot.Dispose();
         }
         /// <summary>
-        /// Hides and empties each plot before dropping it; the plots themselves stay in the graph's
-        /// Plots collection.
+        /// Hides and empties each plot, then takes it off the graph and disposes it before
+        /// dropping it.
         /// </summary>
         public void SourceWaveClear()
         {
@@ -41,6 +42,8 @@ namespace MPS08B_Application
             {
                 SourceWave[i].ClearData();
                 SourceWave[i].Visible = false;
+                MainWaveformGraph.Plots.Remove(SourceWave[i]);
+                SourceWave[i].Dispose();
             }
             SourceWave.Clear();
         }

@@ -259,6 +259,12 @@ namespace MPS08B_Application
             }
         }
 
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            // Stops the progress timer once the window is gone.
+            dispatcherTimer.Stop();
+        }
+
         private bool BinDataCheck(byte[] bin_data, out string Information)
         {
             Information = "Unkown";

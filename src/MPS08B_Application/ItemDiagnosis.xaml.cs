@@ -97,8 +97,8 @@ namespace MPS08B_Application
         /// </summary>
         private void PlotView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            Y_Axis.Zoom(0);
-            X_Axis.Zoom(0);
+            Y_Axis.Reset();
+            X_Axis.Reset();
             MyPlotModel.InvalidatePlot(true);
         }
     }

@@ -325,9 +325,9 @@ namespace MPS08B_Application
                 int pRow = j;
                 for (int i = j + 1; i < n; ++i)
                 {
-                    if (result[i][j] > colMax)
+                    if (Math.Abs(result[i][j]) > colMax)
                     {
-                        colMax = result[i][j];
+                        colMax = Math.Abs(result[i][j]);
                         pRow = i;
                     }
                 }
@@ -451,8 +451,12 @@ namespace MPS08B_Application
                     double reuslt;
                     // The pair index relies on MakeDiagnosisItems adding pairs in the same (i, j)
                     // order as these loops, (0,1), (0,2), …, (1,2), …. Changing either loop order
-                    // assigns MD values to the wrong items.
-                    this.two_item_check[index++].GetMDValue(out reuslt, two_item);
+                    // assigns MD values to the wrong items. A pair whose model could not be made
+                    // gives no MD and adds nothing.
+                    if (!this.two_item_check[index++].GetMDValue(out reuslt, two_item))
+                    {
+                        continue;
+                    }
 
                     // The pair MD is added to both items of the pair, so every item collects n−1
                     // pair values.
@@ -476,10 +480,10 @@ namespace MPS08B_Application
                 }
 
                 // This is the harmonic mean of the item's own squared normalized value and its n−1
-                // pair MD values, n entries in all. Example with 3 items and entries 1, 2, 4: 3 /
-                // (1 + 0.5 + 0.25) = 1.714. An entry of 0 makes its reciprocal infinite and the
-                // result 0.
-                Item_result[i] = this.ItemNum / denominator;
+                // pair MD values, n entries in all when every pair model was made. Example with 3
+                // items and entries 1, 2, 4: 3 / (1 + 0.5 + 0.25) = 1.714. An entry of 0 makes its
+                // reciprocal infinite and the result 0.
+                Item_result[i] = Diagnosis[i].Count / denominator;
             }
 
             return Item_result;

@@ -107,7 +107,7 @@ namespace MPS08B_Application
             System.Drawing.Color c5 = System.Drawing.Color.FromArgb(displaySettingValue.BaseWaveTransparent * 255 / 100, c.R, c.G, c.B);
             for (int i = 0; i < 2; i++)
             {
-                LimitPlot[0][ch].FillToBaseColor = c_4;
+                LimitPlot[i][ch].FillToBaseColor = c_4;
                 BasePlot[ch].LineColor = c5;
             }
         }

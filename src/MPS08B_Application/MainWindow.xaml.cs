@@ -2775,7 +2775,7 @@ namespace MPS08B_Application
 
         /// <summary>
         /// 0xFFFFFFFE marks "nothing to send". Clear sends uint.MaxValue as the counter. Set needs
-        /// a numeric shot count, and the other three fields are parsed without a check.
+        /// all four fields numeric, or nothing is sent.
         /// </summary>
         private void ShotHandler(object sender, RoutedEventArgs e)
         {
@@ -2790,14 +2790,12 @@ namespace MPS08B_Application
                 {
                     case "Set":
                         uint u;
-                        if (!uint.TryParse(Count_Check.Text, out u))
+                        if (!uint.TryParse(Count_Check.Text, out u) || !uint.TryParse(Count_OK.Text, out shot_ok)
+                            || !uint.TryParse(Count_NG.Text, out shot_ng) || !uint.TryParse(Count_ContinuousNG.Text, out shot_continuousNg))
                         {
                             break;
                         }
-                        shot_ok = uint.Parse(Count_OK.Text);
-                        shot_ng = uint.Parse(Count_NG.Text);
                         shot_counter = u;
-                        shot_continuousNg = uint.Parse(Count_ContinuousNG.Text);
                         break;
                     case "Clear":
                         shot_counter = uint.MaxValue;

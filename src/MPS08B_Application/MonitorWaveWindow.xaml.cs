@@ -183,7 +183,10 @@ namespace MPS08B_Application
 
         void getValue(int ch)
         {
+            // An empty spinner is reset to 0 so the read below has a value.
+            if (!EffectiveStartTime.Value.HasValue) EffectiveStartTime.Value = 0;
             param[ch].EffectiveStartTimeValue = EffectiveStartTime.Value.Value;
+            if (!EffectiveEndTime.Value.HasValue) EffectiveEndTime.Value = 0;
             param[ch].EffectiveEndTimeValue = EffectiveEndTime.Value.Value;
             param[ch].AvgSmoothSliderValue = (int)AvgSmoothSlider.Value;
             // Parsed from the F1-formatted text, so the stored value is the slider rounded to one
@@ -718,10 +721,10 @@ namespace MPS08B_Application
         private void ViewFitHandler(object sender, System.Windows.RoutedEventArgs e)
         {
             Button btn = (Button)sender;
-            double st = (double)EffectiveStartTime.Value;
-            double ed = (double)EffectiveEndTime.Value;
-            // Ignored unless end is after start. Fit Width changes only the time axis. Fit also
-            // sets the vertical range from the display settings.
+            double st = (double)EffectiveStartTime.Value.GetValueOrDefault();
+            double ed = (double)EffectiveEndTime.Value.GetValueOrDefault();
+            // An empty field counts as 0. Ignored unless end is after start. Fit Width changes only
+            // the time axis. Fit also sets the vertical range from the display settings.
             if (ed <= st)
             {
                 return;

@@ -59,5 +59,11 @@ namespace MPS08B_Application
             mw.CancelFlag = true;
             Close();
         }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            // Every way of closing stops the polling, so no tick reaches the closed window.
+            dispatcherTimer.Stop();
+        }
     }
 }

@@ -28,8 +28,9 @@ namespace MPS08B_Application
             switch(((System.Windows.Controls.Button)sender).Tag as string)
             {
                 case "Set":
-                    SetRange = (double)RangeValue.Value;
-                    SetFlag = true;
+                    // An empty field closes like Cancel.
+                    SetRange = (double)RangeValue.Value.GetValueOrDefault();
+                    SetFlag = RangeValue.Value.HasValue;
                     break;
             }
             Close();
@@ -45,8 +46,8 @@ namespace MPS08B_Application
                     break;
                 // Return commits like Set; Cancel and Escape close with SetFlag unchanged.
                 case Key.Return:
-                    SetRange = (double)RangeValue.Value;
-                    SetFlag = true;
+                    SetRange = (double)RangeValue.Value.GetValueOrDefault();
+                    SetFlag = RangeValue.Value.HasValue;
                     Close();
                     break;
             }
