@@ -95,7 +95,7 @@ public class BaseData
         }
         // Span covers count-1 intervals, e.g. 1001 samples at 10 ms give 10 s; this replaces any
         // header value.
-        TimeSpanSecBuff = (double)(SamplingIntervalBuff * (((double)ReadDataList.Count()) - 1)) / 1000;
+        TimeSpanSecBuff = SamplingIntervalBuff * ((double)ReadDataList.Count() - 1) / 1000;
         return ReadDataList;
     }
 }

@@ -161,7 +161,7 @@ public class CommandClass
         var fileNumber = (byte)((mps08_data.module[module].Version <= 0x0100FF00) ? 10 : 100);
         for (byte i = 0; i < fileNumber; i++)
         {
-            cmd_request(291, module, (byte)i);
+            cmd_request(291, module, i);
             for (byte j = 0; j < 8; j++)
             {
                 // Extension modules get a 10 ms gap between channel requests, while the master is
@@ -170,9 +170,9 @@ public class CommandClass
                 {
                     Thread.Sleep(10);
                 }
-                cmd_request(292, module, (byte)i, (byte)j);
+                cmd_request(292, module, i, j);
             }
-            cmd_request(293, module, (byte)i);
+            cmd_request(293, module, i);
             Console.WriteLine("Mod:" + module + ", fi:" + i);
         }
     }
@@ -253,9 +253,7 @@ public class CommandClass
             name_List.Add(inData);
         }
 
-        string str = Encoding.ASCII.GetString(name_List.ToArray());
-
-        return str;
+        return Encoding.ASCII.GetString(name_List.ToArray());
 
     }
 
@@ -275,13 +273,13 @@ public class CommandClass
         ConnectMasterSlaveAddress = cmd_str.MasterSlaveAddress;
         mps08_data.samplingTime = cmd_str.samplingTime;
         mps08_data.alarm_OnCounter = cmd_str.alarm_OnCounter;
-        bool measueTime_change = false;
+        bool measuringTime_change = false;
         // MasterSettingReceive is told whether the measuring time changed, so it can react only
         // when needed.
         if(mps08_data.measuringTime != cmd_str.measuringTime)
         {
             mps08_data.measuringTime = cmd_str.measuringTime;
-            measueTime_change = true;
+            measuringTime_change = true;
         }
 
         for (int i = 0; i < 4; i++)
@@ -303,7 +301,7 @@ public class CommandClass
                 mps08_data.module[0].fileNumber = cmd_str.header.file;
             }
         }
-        MasterSettingReceive(measueTime_change, cmd_str.SensorUnit.SensorUnit_0);
+        MasterSettingReceive(measuringTime_change, cmd_str.SensorUnit.SensorUnit_0);
     }
 
 
@@ -333,7 +331,7 @@ public class CommandClass
         if(args != null)
         {
             cmd_str.Argc = (ushort)args.Length;
-            Buffer.BlockCopy((Array)args, 0, (Array)cmd_str.Args, 0, Math.Min(args.Length, cmd_str.Args.Length) * sizeof(uint));
+            Buffer.BlockCopy(args, 0, cmd_str.Args, 0, Math.Min(args.Length, cmd_str.Args.Length) * sizeof(uint));
         }
 
         tcpCom.str_tcp_send(cmd_str, cmd_str.header.Length);
@@ -479,7 +477,7 @@ public class CommandClass
 
         // Only two BCD year digits come back, so the year is rebuilt as 2000 plus the decoded
         // value. The month byte is masked to 0x1F to drop the leap flag.
-        int year = 2000 + (int)Rtc_format_reverse(time.Year);
+        int year = 2000 + Rtc_format_reverse(time.Year);
         int month = Rtc_format_reverse((byte)(time.Month & (0x1F)));
         int day = Rtc_format_reverse(time.Date);
 
@@ -505,14 +503,13 @@ public class CommandClass
     {
         const uint radix = 10;
         const uint high_shift = 4;
-        const uint low_base = radix;
 
         arg %= 100;
 
         uint result;
         uint h_term, l_term;
         h_term = (uint)(arg / radix) << (int)high_shift;
-        l_term = (uint)(arg % low_base);
+        l_term = (uint)(arg % radix);
 
         result = h_term | l_term;
 
@@ -526,10 +523,10 @@ public class CommandClass
 
         // Only 3 bits of the high nibble are kept, which also strips flag bits such as 0x80 on
         // seconds. For example, 0x59 gives 59 and 0xD9 also gives 59.
-        uint lower = (uint)((arg >> (int)high_shift) & 7);
-        uint upper = (uint)arg & 0x0F;
+        uint tens = (uint)((arg >> (int)high_shift) & 7);
+        uint units = (uint)arg & 0x0F;
 
-        uint result = (lower * radix) + upper;
+        uint result = (tens * radix) + units;
 
         return (int)result;
     }
@@ -600,7 +597,7 @@ public class CommandClass
         // The result is true only when the module echoed back exactly the 512 bytes sent. data
         // must be exactly 512 bytes for SequenceEqual to match. If no reply has been stored in
         // CmdF1_ReceiveData yet, it is still null at this point.
-        return (data.SequenceEqual(CmdF1_ReceiveData)) ? true : false;
+        return data.SequenceEqual(CmdF1_ReceiveData);
     }
 
     private byte[] CustomDataRead(byte module_id, ushort Length, uint address)
@@ -626,8 +623,8 @@ public class CommandClass
     public bool DataRamSend(byte module_id, byte[] data, uint address)
     {
 
-        int data2=0;
-        return this.DataRamSend(module_id, data, address, ref data2);
+        int progressValue = 0;
+        return this.DataRamSend(module_id, data, address, ref progressValue);
     }
 
     public bool DataRamSend(byte module_id, byte[] data, uint address, ref int progressValue)
@@ -720,7 +717,7 @@ public class CommandClass
         CmdF1_ReceiveData = cmd_str.data;
     }
 
-    public void FirmwareUpdate(byte module_id, uint source_address, uint direction_address, int length)
+    public void FirmwareUpdate(byte module_id, uint source_address, uint destination_address, int length)
     {
         CMD_F2_FlashFirmware cmd_str = default(CMD_F2_FlashFirmware);
         cmd_str.header.cmd = 0xfef2;
@@ -728,7 +725,7 @@ public class CommandClass
         cmd_str.header.Length = (ushort)Marshal.SizeOf(cmd_str);
 
         cmd_str.fw.source_address = source_address;
-        cmd_str.fw.destination_address = direction_address;
+        cmd_str.fw.destination_address = destination_address;
         // The length is rounded up to a multiple of 4. For example, 1301 becomes 1304 and 1304
         // stays 1304.
         cmd_str.fw.length = (uint)((length + 3) & ~3);
@@ -864,79 +861,79 @@ public class CommandClass
         }
         // Only the header is read here. It is freed before the length check so the early return
         // leaves no pinned handle, and the payload is re-pinned below for the typed read.
-        GCHandle gCHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
-        CMD_HEADER cMD_HEADER = (CMD_HEADER)Marshal.PtrToStructure(gCHandle.AddrOfPinnedObject(), typeof(CMD_HEADER));
-        ushort cmd = cMD_HEADER.cmd;
-        ushort length = cMD_HEADER.Length;
+        GCHandle headerHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
+        CMD_HEADER header = (CMD_HEADER)Marshal.PtrToStructure(headerHandle.AddrOfPinnedObject(), typeof(CMD_HEADER));
+        ushort cmd = header.cmd;
+        ushort length = header.Length;
         // Any reply whose header option is zero clears write_busy, whatever its command. This is
         // what ends the polling loop in cmd_E0_busy_check.
-        if (cMD_HEADER.option == 0)
+        if (header.option == 0)
         {
             write_busy = false;
         }
-        gCHandle.Free();
+        headerHandle.Free();
         // The declared length must cover at least a header and be at most 1600 bytes. Frames
         // outside that range are ignored before any typed read.
         if (length < Marshal.SizeOf(typeof(CMD_HEADER)) || length > 1600)
         {
             return;
         }
-        GCHandle gCHandle2 = GCHandle.Alloc(data, GCHandleType.Pinned);
+        GCHandle dataHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
         // A handler that throws still releases the pinned buffer.
         try
         {
             switch (cmd)
             {
                 case 272:
-                    if (TryReadStructure(data, gCHandle2, out CMD_10_Identification c10))
+                    if (TryReadStructure(data, dataHandle, out CMD_10_Identification c10))
                         cmd_10_ID_receive(c10);
                     break;
                 case 289:
-                    if (TryReadStructure(data, gCHandle2, out CMD_21_System c21))
+                    if (TryReadStructure(data, dataHandle, out CMD_21_System c21))
                         cmd_21_System_receive(c21);
                     break;
                 case 290:
-                    if (TryReadStructure(data, gCHandle2, out CMD_22_ModuleSetting c22))
+                    if (TryReadStructure(data, dataHandle, out CMD_22_ModuleSetting c22))
                         cmd_22_module_info_receive(c22);
                     break;
                 case 291:
-                    if (TryReadStructure(data, gCHandle2, out CMD_23_FileSetting c23))
+                    if (TryReadStructure(data, dataHandle, out CMD_23_FileSetting c23))
                         cmd_23_fileSet_receive(c23);
                     break;
                 case 292:
-                    if (TryReadStructure(data, gCHandle2, out CMD_24_ChannelSetting c24))
+                    if (TryReadStructure(data, dataHandle, out CMD_24_ChannelSetting c24))
                         cmd_24_ch_setting_receive(c24);
                     break;
                 case 293:
-                    if (TryReadStructure(data, gCHandle2, out CMD_25_IOSetting c25))
+                    if (TryReadStructure(data, dataHandle, out CMD_25_IOSetting c25))
                         cmd_25_io_setting_receive(c25);
                     break;
                 case 306:
-                    if (TryReadStructure(data, gCHandle2, out CMD_32_Shot c32))
+                    if (TryReadStructure(data, dataHandle, out CMD_32_Shot c32))
                         cmd_32_shot_receive(c32);
                     break;
                 case 320:
-                    if (TryReadStructure(data, gCHandle2, out CMD_40_Time c40))
+                    if (TryReadStructure(data, dataHandle, out CMD_40_Time c40))
                         cmd_40_time_receive(c40);
                     break;
                 case 336:
-                    if (TryReadStructure(data, gCHandle2, out CMD_50_PortAndDAC c50))
+                    if (TryReadStructure(data, dataHandle, out CMD_50_PortAndDAC c50))
                         cmd_50_io_port_receive(c50);
                     break;
                 case 352:
-                    if (TryReadStructure(data, gCHandle2, out CMD_60_ShotMessage c60))
+                    if (TryReadStructure(data, dataHandle, out CMD_60_ShotMessage c60))
                         cmd_60_shotMessage_receive(c60);
                     break;
-                case 65265:
-                    if (TryReadStructure(data, gCHandle2, out CMD_F1_RAM cF1))
+                case 0xFEF1:
+                    if (TryReadStructure(data, dataHandle, out CMD_F1_RAM cF1))
                         cmd_F1_CustomDataAccess_receive(cF1);
                     break;
-                case 65268:
-                    if (TryReadStructure(data, gCHandle2, out CMD_F4_MAC_Address cF4))
+                case 0xFEF4:
+                    if (TryReadStructure(data, dataHandle, out CMD_F4_MAC_Address cF4))
                         cmd_F4_GetmacAddressData(cF4);
                     break;
-                case 65269:
-                    if (TryReadStructure(data, gCHandle2, out CMD_F5_USB_Test cF5))
+                case 0xFEF5:
+                    if (TryReadStructure(data, dataHandle, out CMD_F5_USB_Test cF5))
                         cmd_F5_USBTest_receive(cF5);
                     break;
                 case 305:
@@ -949,7 +946,7 @@ public class CommandClass
         }
         finally
         {
-            gCHandle2.Free();
+            dataHandle.Free();
         }
     }
 

@@ -315,7 +315,7 @@ class DataFileSaveStreamClass : IDisposable
     private bool ALL_SaveFlag { get; set; }
     private bool ALM_SaveFlag { get; set; }
     private bool INT_SaveFlag { get; set; }
-    private int INT_Save_Inteval{ get; set; }
+    private int INT_Save_Interval{ get; set; }
 
     private bool ALL_ImageFlag { get; set; }
     private bool ALM_ImageFlag { get; set; }
@@ -327,7 +327,7 @@ class DataFileSaveStreamClass : IDisposable
         ALL_SaveFlag = ALL;
         ALM_SaveFlag = ALM;
         INT_SaveFlag = INT;
-        INT_Save_Inteval = interval;
+        INT_Save_Interval = interval;
 
         ALL_ImageFlag = ALL_Image;
         ALM_ImageFlag = ALM_Image;
@@ -376,26 +376,26 @@ class DataFileSaveStreamClass : IDisposable
 
         file_time_stamp = dt.ToString("yyyy/MM/dd HH:mm:ss");
 
-        // ファイル存在したらserch_no+1する。保険のためのコード
+        // ファイル存在したらsearch_no+1する。保険のためのコード
         {
             // On a name clash the suffix starts at _0 and counts up. The alarm and interval names
             // take the same suffix, so all three names match.
-            int serch_no = 0;
+            int search_no = 0;
             while (File.Exists(now_txt))
             {
-                now_txt = all_txt + "_" + serch_no.ToString() + ".csv";
-                alarm_txt = alm_txt + "_" + serch_no.ToString() + ".csv";
-                interval_txt = int_txt + "_" + serch_no.ToString() + ".csv";
-                serch_no++;
+                now_txt = all_txt + "_" + search_no.ToString() + ".csv";
+                alarm_txt = alm_txt + "_" + search_no.ToString() + ".csv";
+                interval_txt = int_txt + "_" + search_no.ToString() + ".csv";
+                search_no++;
             }
         }
 
 
         //INT保存チェック周期毎の処理
-        if (INT_Save_Inteval != 0) { 
+        if (INT_Save_Interval != 0) { 
             // Interval copies are kept only on shots that are multiples of the interval. For
             // example, interval 10 keeps shots 10, 20 and 30, and shot 0 also qualifies.
-            if (shotNumber % INT_Save_Inteval != 0) { // 保存間隔に当たらないタイミングは保存しない
+            if (shotNumber % INT_Save_Interval != 0) { // 保存間隔に当たらないタイミングは保存しない
                 INT_SaveFlag = false;
                 INT_ImageFlag = false;
             }
@@ -544,13 +544,13 @@ class DataFileSaveStreamClass : IDisposable
                 // The low 16 bits of error_status raise the alarm and the high 16 bits raise the
                 // error. For 0x00020005 both are set, and the error column shows "0005h", which is
                 // the low word.
-                UInt16 can_Status1 = (UInt16)(ch_s[ch].error_status);
-                UInt16 can_Status2 = (UInt16)(ch_s[ch].error_status >> 16);
-                if (can_Status1 > 0) AlarmFlag = true;
-                if (can_Status2 > 0)
+                UInt16 status_low = (UInt16)(ch_s[ch].error_status);
+                UInt16 status_high = (UInt16)(ch_s[ch].error_status >> 16);
+                if (status_low > 0) AlarmFlag = true;
+                if (status_high > 0)
                 {
                     ErrorFlag = true;
-                    SensorChannelError.Append(can_Status1.ToString("X4") + "h,");
+                    SensorChannelError.Append(status_low.ToString("X4") + "h,");
                 }
                 else {
                     SensorChannelError.Append("-,");

@@ -46,9 +46,7 @@ public class TCPCommunicationClass : IDisposable
             // The buffer is released even when the send or the reply handler throws.
             try
             {
-                bool retval = tcp_send(sendBytes);
-
-                return retval;
+                return tcp_send(sendBytes);
             }
             finally
             {

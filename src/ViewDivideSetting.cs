@@ -101,7 +101,7 @@ class ViewDivideSetting
         g1.Visibility = data[g_state].g1_visible;
 
         // The button shows the layout the next click will switch to.
-        wave_div_image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(data[g_state].next_btn_img));
+        wave_div_image.Source = new BitmapImage(new Uri(data[g_state].next_btn_img));
 
         // Cycles 0, 1, 2, 0.
         if ((++g_state) >= 3)

@@ -204,34 +204,34 @@ public class WaveDataClass : IDisposable
         if (e.Button == MouseButtons.Left)
         {
             VIRTUAL_BUTTON_MODE virtual_button = VirtualButtonCheck(e.X, e.Y);
-            double set_lange_now;
+            double set_range_now;
             switch (virtual_button)
             {
                 case VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_MAX_Y:
-                    set_lange_now = outer.YAxis.Range.Maximum;
+                    set_range_now = outer.YAxis.Range.Maximum;
                     break;
                 case VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_MID_Y:
                     // Midpoint of the axis, e.g. range 0..100 gives 50.
-                    set_lange_now = (outer.YAxis.Range.Maximum - outer.YAxis.Range.Minimum) / 2 + outer.YAxis.Range.Minimum;
+                    set_range_now = (outer.YAxis.Range.Maximum - outer.YAxis.Range.Minimum) / 2 + outer.YAxis.Range.Minimum;
                     break;
                 case VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_MIN_Y:
-                    set_lange_now = outer.YAxis.Range.Minimum;
+                    set_range_now = outer.YAxis.Range.Minimum;
                     break;
                 case VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_MAX_X:
-                    set_lange_now = outer.XAxis.Range.Maximum;
+                    set_range_now = outer.XAxis.Range.Maximum;
                     break;
                 case VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_MID_X:
-                    set_lange_now = (outer.XAxis.Range.Maximum - outer.XAxis.Range.Minimum) / 2 + outer.XAxis.Range.Minimum;
+                    set_range_now = (outer.XAxis.Range.Maximum - outer.XAxis.Range.Minimum) / 2 + outer.XAxis.Range.Minimum;
                     break;
                 case VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_MIN_X:
-                    set_lange_now = outer.XAxis.Range.Minimum;
+                    set_range_now = outer.XAxis.Range.Minimum;
                     break;
                 default:
                     return;
             }
             // Opens the dialog at the cursor with the current value of the clicked point as its
             // default.
-            RangeSetWindow rangeSetWindow = new RangeSetWindow(set_lange_now);
+            RangeSetWindow rangeSetWindow = new RangeSetWindow(set_range_now);
             rangeSetWindow.Left = Control.MousePosition.X/pixel_ratio;
             rangeSetWindow.Top = Control.MousePosition.Y/pixel_ratio;
             rangeSetWindow.ShowDialog();
@@ -255,8 +255,8 @@ public class WaveDataClass : IDisposable
                         {
                             // A midpoint edit shifts the whole range by the same amount, e.g.
                             // 0..100 with mid 50 set to 60 becomes 10..110.
-                            double range_min = rangeSetWindow.SetRange - set_lange_now + outer.YAxis.Range.Minimum;
-                            double range_max = rangeSetWindow.SetRange - set_lange_now + outer.YAxis.Range.Maximum;
+                            double range_min = rangeSetWindow.SetRange - set_range_now + outer.YAxis.Range.Minimum;
+                            double range_max = rangeSetWindow.SetRange - set_range_now + outer.YAxis.Range.Maximum;
                             if (range_max > range_min)
                             {
                                 outer.YAxis.Range = new Range(range_min, range_max);
@@ -285,8 +285,8 @@ public class WaveDataClass : IDisposable
                         }
                     case VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_MID_X:
                         {
-                            double range_min = rangeSetWindow.SetRange - set_lange_now + outer.XAxis.Range.Minimum;
-                            double range_max = rangeSetWindow.SetRange - set_lange_now + outer.XAxis.Range.Maximum;
+                            double range_min = rangeSetWindow.SetRange - set_range_now + outer.XAxis.Range.Minimum;
+                            double range_max = rangeSetWindow.SetRange - set_range_now + outer.XAxis.Range.Maximum;
                             if (range_max > range_min)
                             {
                                 outer.XAxis.Range = new Range(range_min, range_max);
@@ -340,8 +340,8 @@ public class WaveDataClass : IDisposable
             for (VIRTUAL_BUTTON_MODE virtual_button = VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_MAX_Y; virtual_button != VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_NONE; virtual_button++)
             {
                 // These starting values are always replaced by the switch below.
-                int width = 20;
-                int start_x = MainWaveformGraph.PlotAreaBounds.X - 6;
+                int start_x = 20;
+                int end_x = MainWaveformGraph.PlotAreaBounds.X - 6;
                 int start_y = MainWaveformGraph.PlotAreaBounds.Y - 10;
                 int end_y = MainWaveformGraph.PlotAreaBounds.Y + 10;
 
@@ -350,40 +350,39 @@ public class WaveDataClass : IDisposable
                 switch (virtual_button)
                 {
                     case VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_MAX_Y:
-                        width = 20;
-                        start_x = MainWaveformGraph.PlotAreaBounds.Left - 6;
+                        start_x = 20;
+                        end_x = MainWaveformGraph.PlotAreaBounds.Left - 6;
                         start_y = MainWaveformGraph.PlotAreaBounds.Top - 8;
                         end_y = MainWaveformGraph.PlotAreaBounds.Top + 8;
                         break;
                     case VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_MID_Y:
-                        width = 20;
-                        start_x = MainWaveformGraph.PlotAreaBounds.Left - 6;
+                        start_x = 20;
+                        end_x = MainWaveformGraph.PlotAreaBounds.Left - 6;
                         start_y = (MainWaveformGraph.PlotAreaBounds.Bottom - MainWaveformGraph.PlotAreaBounds.Top) / 2 + MainWaveformGraph.PlotAreaBounds.Top - 8;
                         end_y = (MainWaveformGraph.PlotAreaBounds.Bottom - MainWaveformGraph.PlotAreaBounds.Top) / 2 + MainWaveformGraph.PlotAreaBounds.Top + 8;
                         break;
                     case VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_MIN_Y:
-                        width = 20;
-                        start_x = MainWaveformGraph.PlotAreaBounds.Left - 6;
+                        start_x = 20;
+                        end_x = MainWaveformGraph.PlotAreaBounds.Left - 6;
                         start_y = MainWaveformGraph.PlotAreaBounds.Bottom - 8;
                         end_y = MainWaveformGraph.PlotAreaBounds.Bottom + 8;
                         break;
                     case VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_MAX_X:
-                        // For X zones, width holds the left x limit and start_x the right x limit,
-                        // giving a 40 px band centred on the point.
-                        width = MainWaveformGraph.PlotAreaBounds.Right - 20;
-                        start_x = MainWaveformGraph.PlotAreaBounds.Right + 20;
+                        // X zones are a 40 px band centred on the point.
+                        start_x = MainWaveformGraph.PlotAreaBounds.Right - 20;
+                        end_x = MainWaveformGraph.PlotAreaBounds.Right + 20;
                         start_y = MainWaveformGraph.PlotAreaBounds.Bottom + 12;
                         end_y = MainWaveformGraph.PlotAreaBounds.Bottom + 28;
                         break;
                     case VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_MID_X:
-                        width = (MainWaveformGraph.PlotAreaBounds.Right - MainWaveformGraph.PlotAreaBounds.Left) / 2 + MainWaveformGraph.PlotAreaBounds.Left - 20;
-                        start_x = (MainWaveformGraph.PlotAreaBounds.Right - MainWaveformGraph.PlotAreaBounds.Left) / 2 + MainWaveformGraph.PlotAreaBounds.Left + 20;
+                        start_x = (MainWaveformGraph.PlotAreaBounds.Right - MainWaveformGraph.PlotAreaBounds.Left) / 2 + MainWaveformGraph.PlotAreaBounds.Left - 20;
+                        end_x = (MainWaveformGraph.PlotAreaBounds.Right - MainWaveformGraph.PlotAreaBounds.Left) / 2 + MainWaveformGraph.PlotAreaBounds.Left + 20;
                         start_y = MainWaveformGraph.PlotAreaBounds.Bottom + 12;
                         end_y = MainWaveformGraph.PlotAreaBounds.Bottom + 28;
                         break;
                     case VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_MIN_X:
-                        width = MainWaveformGraph.PlotAreaBounds.Left - 20;
-                        start_x = MainWaveformGraph.PlotAreaBounds.Left + 20;
+                        start_x = MainWaveformGraph.PlotAreaBounds.Left - 20;
+                        end_x = MainWaveformGraph.PlotAreaBounds.Left + 20;
                         start_y = MainWaveformGraph.PlotAreaBounds.Bottom + 12;
                         end_y = MainWaveformGraph.PlotAreaBounds.Bottom + 28;
                         break;
@@ -391,7 +390,7 @@ public class WaveDataClass : IDisposable
                         return VIRTUAL_BUTTON_MODE.VIRTUAL_BUTTON_NONE;
                 }
                 // All bounds are exclusive, so a point on a zone edge does not match.
-                if ((x > width) && (x < start_x) && (y > start_y) && (y < end_y))
+                if ((x > start_x) && (x < end_x) && (y > start_y) && (y < end_y))
                 {
                     return virtual_button;
                 }
@@ -557,8 +556,6 @@ public class WaveDataClass : IDisposable
     private void MainWindow_PlotAreaMouseMove(object sender, MouseEventArgs e)
     {
 
-        WaveformGraph graph = (WaveformGraph)sender;
-
         string monitor_string = "";
 
         // Cursor position is worked out from the axis range and the plot area size in pixels,
@@ -566,27 +563,24 @@ public class WaveDataClass : IDisposable
         int x = e.X - 1;
         int y = e.Y;
 
-        Size size_x = outer_xAxis.GetSize();
         Size size_y = outer_yAxisPressMpa.GetSize();
         double x_scale = (outer_xAxis.Range.Maximum - outer_xAxis.Range.Minimum) / (MainWaveformGraph.PlotAreaBounds.Width);
         double y_scale = (outer_yAxisPressMpa.Range.Maximum - outer_yAxisPressMpa.Range.Minimum) / (MainWaveformGraph.PlotAreaBounds.Height);
 
-        int x_monitor_width = outer_yAxisPressMpa.MinimumWidth;
-        int y_monitor_height = outer_xAxis.MinimumHeight;
         x -= MainWaveformGraph.PlotAreaBounds.X;
         // The vertical value is measured upward from the Y axis height, not from PlotAreaBounds.
         y = -(y - size_y.Height);
 
-        double x_point_ofsset = x * x_scale;
+        double x_point_offset = x * x_scale;
         double y_val_mpa = y * y_scale;
 
-        xyCursor.XPosition = x_point_ofsset + outer_xAxis.Range.Minimum;
+        xyCursor.XPosition = x_point_offset + outer_xAxis.Range.Minimum;
         xyCursor.YPosition = y_val_mpa + outer_yAxisPressMpa.Range.Minimum;
         xyCursor.Visible = true;
 
         // Cuts the cursor time down to a whole sampling step in ms, e.g. 1.2345 s at 10 ms gives
         // 1.230 s.
-        double frameX = ((int)((int)(xyCursor.XPosition * 1000) / (int)(samplingTime) * (int)(samplingTime))) * 0.001;
+        double frameX = ((int)(xyCursor.XPosition * 1000) / (int)(samplingTime) * (int)(samplingTime)) * 0.001;
         // More decimals are shown for shorter sampling times.
         if (samplingTime < 10)
         {
@@ -604,10 +598,10 @@ public class WaveDataClass : IDisposable
 
         // The callback must be set before the measure cursor is turned on; it is called with no
         // null check.
-        var gly_ya =  GetCursorLineMpaStr(xyCursor.XPosition, wave_tag);
+        var value_string =  GetCursorLineMpaStr(xyCursor.XPosition, wave_tag);
 
         wf_tip.ToolTipTitle = monitor_string;
-        string TipText = gly_ya.ToString();
+        string TipText = value_string.ToString();
         // A blank space keeps the tooltip visible when there is no value text.
         if (string.IsNullOrEmpty(TipText))
         {

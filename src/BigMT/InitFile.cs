@@ -179,7 +179,7 @@ class intel_mot_fileChange
                     case 4://拡張リニアアドレス
                         // A linear record supplies the upper 16 bits. 0x0800 becomes base
                         // 0x08000000.
-                        up_adr = Convert.ToUInt32(file_list[index].Substring(9, 4), 16) * (UInt32)0x10000;
+                        up_adr = Convert.ToUInt32(file_list[index].Substring(9, 4), 16) * 0x10000;
                         break;
                 }
             }
@@ -224,7 +224,7 @@ class intel_mot_fileChange
                         up_adr = (Convert.ToUInt32(file_list[index].Substring(9, 4), 16) << 4);
                         break;
                     case 4://拡張リニアアドレス
-                        up_adr = Convert.ToUInt32(file_list[index].Substring(9, 4), 16) * (UInt32)0x10000;
+                        up_adr = Convert.ToUInt32(file_list[index].Substring(9, 4), 16) * 0x10000;
                         break;
                 }
             }
@@ -403,10 +403,9 @@ namespace BigMT
         /// </summary>
         public void ColorDialogSet(int ch)
         {
-            System.Windows.Forms.ColorDialog colorDialog = new System.Windows.Forms.ColorDialog();
-            colorDialog.Color = getDrawColor(ch);
-            using (var dialog = colorDialog)
+            using (var dialog = new System.Windows.Forms.ColorDialog())
             {
+                dialog.Color = getDrawColor(ch);
                 dialog.FullOpen = true;
                 dialog.AnyColor = true;
                 if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
