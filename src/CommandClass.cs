@@ -676,7 +676,6 @@ public class CommandClass
         uint amari = length % 512;
         List<byte> result = new List<byte>();
 
-        uint rcount = 0;
         for (int lp = 0; lp < count; lp++)
         {
 
@@ -688,7 +687,6 @@ public class CommandClass
 
             // データ抽出
             result.AddRange(data);
-            rcount += 512;
             address += 512;
 
             // 進捗表示
