@@ -88,7 +88,7 @@ namespace MPS08B_Application
         /// <summary>
         /// init.xml always sits beside the executable, whatever the working directory is.
         /// </summary>
-        readonly string init_file = System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\init.xml";
+        readonly string init_file = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\init.xml";
         readonly DataFileSaveStreamClass dataFileSaveStreamClass = new DataFileSaveStreamClass();
         /// <summary>
         /// Writes the settings that are kept between runs to init.xml. Window_Closing calls it
@@ -145,19 +145,19 @@ namespace MPS08B_Application
             init_file_class.BaseLineFileName = BaseLineFileName;
 
             // One entry per graph: index 0 is g0 (top row) and index 1 is g1 (bottom row).
-            for (int ch = 0; ch < 2; ch++)
+            for (int wvscr = 0; wvscr < 2; wvscr++)
             {
-                MainGraph mainGraph = (ch == 0) ? g0 : g1;
+                MainGraph mainGraph = (wvscr == 0) ? g0 : g1;
                 double MinX, MaxX, MinY, MaxY;
                 mainGraph.waveScreen.getAxisValue(out MinX, out MaxX, out MinY, out MaxY);
-                init_file_class.waveRange[ch].min_x = MinX;
-                init_file_class.waveRange[ch].max_x = MaxX;
-                init_file_class.waveRange[ch].min_y = MinY;
-                init_file_class.waveRange[ch].max_y = MaxY;
-                init_file_class.waveRange[ch].MonitorLimitWaveDisplayChk = mainGraph.MonitorLimitWaveDisplayChk.IsChecked ?? false;
-                init_file_class.waveRange[ch].BaseWaveDisplayChk = mainGraph.BaseWaveDisplayChk.IsChecked ?? false;
-                init_file_class.waveRange[ch].WindowDisplayChk = mainGraph.WindowDisplayChk.IsChecked ?? false;
-                init_file_class.waveRange[ch].StackDrawChk = mainGraph.StackDrawChk.IsChecked ?? false;
+                init_file_class.waveRange[wvscr].min_x = MinX;
+                init_file_class.waveRange[wvscr].max_x = MaxX;
+                init_file_class.waveRange[wvscr].min_y = MinY;
+                init_file_class.waveRange[wvscr].max_y = MaxY;
+                init_file_class.waveRange[wvscr].MonitorLimitWaveDisplayChk = mainGraph.MonitorLimitWaveDisplayChk.IsChecked ?? false;
+                init_file_class.waveRange[wvscr].BaseWaveDisplayChk = mainGraph.BaseWaveDisplayChk.IsChecked ?? false;
+                init_file_class.waveRange[wvscr].WindowDisplayChk = mainGraph.WindowDisplayChk.IsChecked ?? false;
+                init_file_class.waveRange[wvscr].StackDrawChk = mainGraph.StackDrawChk.IsChecked ?? false;
             }
             // 32 channels = 4 modules × 8 channels. Channel i belongs to module i / 8.
             for (int i = 0; i < 32; i++)
@@ -172,8 +172,8 @@ namespace MPS08B_Application
                 // Bit i is set when channel i is ticked. For example, channels CH01 and CH03
                 // ticked give 0b101 = 5. Channel 32 uses the sign bit. It still round-trips,
                 // because InitFileOpen tests the same bit.
-                if (g0.waveScreen.ch_chk[i].IsChecked ?? false) init_file_class.WaveDisplayCheck0 |= (int)1 << i;
-                if (g1.waveScreen.ch_chk[i].IsChecked ?? false) init_file_class.WaveDisplayCheck1 |= (int)1 << i;
+                if (g0.waveScreen.ch_chk[i].IsChecked ?? false) init_file_class.WaveDisplayCheck0 |= 1 << i;
+                if (g1.waveScreen.ch_chk[i].IsChecked ?? false) init_file_class.WaveDisplayCheck1 |= 1 << i;
             }
             for(int i = 0; i < 40; i++)
             {
@@ -304,19 +304,19 @@ namespace MPS08B_Application
             #region  波形軸範囲
             try
             {
-                for (int ch = 0; ch < 2; ch++)
+                for (int wvscr = 0; wvscr < 2; wvscr++)
                 {
-                    InitFileClass.WaveRange waveRange = init_file_class.waveRange[ch];
+                    InitFileClass.WaveRange waveRange = init_file_class.waveRange[wvscr];
                     // The saved axis range is applied only if it spans a non-zero width and
                     // height. An all-zero range keeps the current axes.
                     if (waveRange.max_x > waveRange.min_x && waveRange.max_y > waveRange.min_y)
-                        ((ch == 0) ? g0 : g1).waveScreen.AxisValueChange(waveRange.min_x, waveRange.max_x, waveRange.min_y, waveRange.max_y);
-                    MainGraph mainGraph = (ch == 0) ? g0 : g1;
+                        ((wvscr == 0) ? g0 : g1).waveScreen.AxisValueChange(waveRange.min_x, waveRange.max_x, waveRange.min_y, waveRange.max_y);
+                    MainGraph mainGraph = (wvscr == 0) ? g0 : g1;
                     // MonitorLimitWaveDisplayChk is saved but not set here. MonitorWaveDisplay
                     // turns it on when limit data is loaded.
-                    mainGraph.BaseWaveDisplayChk.IsChecked = init_file_class.waveRange[ch].BaseWaveDisplayChk;
-                    mainGraph.WindowDisplayChk.IsChecked = init_file_class.waveRange[ch].WindowDisplayChk;
-                    mainGraph.StackDrawChk.IsChecked = init_file_class.waveRange[ch].StackDrawChk;
+                    mainGraph.BaseWaveDisplayChk.IsChecked = init_file_class.waveRange[wvscr].BaseWaveDisplayChk;
+                    mainGraph.WindowDisplayChk.IsChecked = init_file_class.waveRange[wvscr].WindowDisplayChk;
+                    mainGraph.StackDrawChk.IsChecked = init_file_class.waveRange[wvscr].StackDrawChk;
                 }
                 BaseLineFileName = init_file_class.BaseLineFileName;
             }
@@ -341,8 +341,8 @@ namespace MPS08B_Application
 
             for (int i = 0; i < 32; i++)
             {
-                g0.waveScreen.ch_chk[i].IsChecked = (init_file_class.WaveDisplayCheck0 & ((int)1 << i)) != 0;
-                g1.waveScreen.ch_chk[i].IsChecked = (init_file_class.WaveDisplayCheck1 & ((int)1 << i)) != 0;
+                g0.waveScreen.ch_chk[i].IsChecked = (init_file_class.WaveDisplayCheck0 & (1 << i)) != 0;
+                g1.waveScreen.ch_chk[i].IsChecked = (init_file_class.WaveDisplayCheck1 & (1 << i)) != 0;
             }
             #endregion
 
@@ -981,7 +981,7 @@ namespace MPS08B_Application
             {
                 // GetFullPath resolves a relative data directory against the working directory
                 // before the drive root is taken.
-                string driveRoot = System.IO.Path.GetPathRoot(System.IO.Path.GetFullPath(admin.DataDirectory));
+                string driveRoot = Path.GetPathRoot(Path.GetFullPath(admin.DataDirectory));
                 DriveInfo drive = new DriveInfo(driveRoot);
                 if (drive.IsReady)
                 {
@@ -1286,7 +1286,7 @@ namespace MPS08B_Application
 
             // Bit i of sensor_flag marks channel i in use. For example, 0x5 means CH01 and CH03.
             for (int i = 0; i < 32; i++) SensorUseFlag[i] = (cmd_str.sensor_flag & ((long)1 << i)) != 0;
-            maintenance_mode = cmd_str.mode == 0 ? false : true;
+            maintenance_mode = cmd_str.mode != 0;
             // When the option bit is set, the shot is not saved to a file.
             bool MonitorSave = (cmd_str.optionFlag & (uint)CMD_0A_START.SET_OPTION_FLAG.ShotCountSetMask) == 0;
             NoAlarmCheckFlag = (cmd_str.optionFlag & (uint)CMD_0A_START.SET_OPTION_FLAG.AlarmErrorCheckMask) != 0;
@@ -1365,9 +1365,9 @@ namespace MPS08B_Application
 
             bool plot_props_check = true;
 
-            for (int ch = 0; ch < 2; ch++)
+            for (int wvscr = 0; wvscr < 2; wvscr++)
             {
-                MainGraph mainGraph = (ch == 0) ? g0 : g1;
+                MainGraph mainGraph = (wvscr == 0) ? g0 : g1;
                 for (int i = 0; i < 32; i++)
                 {
                     WaveformPlot p0 = mainGraph.waveScreen.pplot[now_line_counter][i];
@@ -1601,20 +1601,20 @@ namespace MPS08B_Application
                                         }
                                     }
                                 }
-                                int c = 0;
-                                bool k = false;
+                                int label_index = 0;
+                                bool odd_group = false;
                                 for (int i = 0; i < mD_ResultData.ItemDiagnosis.Length; i++)
                                 {
                                     if (mD_ResultData.ItemDiagnosis[i] != null)
                                     {
                                         for (int j = 0; j < mD_ResultData.ItemDiagnosis[i].Length; j++)
                                         {
-                                            if (!k)
-                                                itemDiagnosis.Add(new Item { Label = label[c++], ItemDiagnosis_0 = mD_ResultData.ItemDiagnosis[i][j] });
+                                            if (!odd_group)
+                                                itemDiagnosis.Add(new Item { Label = label[label_index++], ItemDiagnosis_0 = mD_ResultData.ItemDiagnosis[i][j] });
                                             else
-                                                itemDiagnosis.Add(new Item { Label = label[c++], ItemDiagnosis_1 = mD_ResultData.ItemDiagnosis[i][j] });
+                                                itemDiagnosis.Add(new Item { Label = label[label_index++], ItemDiagnosis_1 = mD_ResultData.ItemDiagnosis[i][j] });
                                         }
-                                        k = !k;
+                                        odd_group = !odd_group;
                                     }
                                 }
                                 double mdv = double.IsNaN(mD_ResultData.TotalMD_Value) ? mD_ResultData.MD_Value.First(v => !double.IsNaN(v)) : mD_ResultData.TotalMD_Value;
@@ -1658,7 +1658,7 @@ namespace MPS08B_Application
 
                         // When the alarm check has just been switched on, the counter is set to
                         // 100 so the check runs again on the next tick.
-                        if ((bool)AlarmEnableCheck.IsChecked && (bool)!AlarmEnableCheck_IsChecked_Back)
+                        if ((bool)AlarmEnableCheck.IsChecked && !AlarmEnableCheck_IsChecked_Back)
                             connection_check_counter = 100;
                         AlarmEnableCheck_IsChecked_Back = (bool)AlarmEnableCheck.IsChecked;
                     }
@@ -1942,8 +1942,8 @@ namespace MPS08B_Application
                     if (mainGraph.waveScreen.ch_chk[ch].IsChecked ?? false)
                     {
                         // LaminatedVal sums value × ms, so dividing by 1000 gives value × s.
-                        string l2 = (lineDatas[ch].LaminatedVal[now_line] / 1000).ToString("f2");
-                        ret.Append("CH" + (ch + 1).ToString("00") + " : " + lineDatas[ch].all_data[now_line].ToString("f2") + "  :  " + l2 + "\n");
+                        string laminated_str = (lineDatas[ch].LaminatedVal[now_line] / 1000).ToString("f2");
+                        ret.Append("CH" + (ch + 1).ToString("00") + " : " + lineDatas[ch].all_data[now_line].ToString("f2") + "  :  " + laminated_str + "\n");
                     }
                 }
             }
@@ -2062,16 +2062,16 @@ namespace MPS08B_Application
 
         public bool QSPIFlashDataRegist(uint address, byte[] data)
         {
-            bool flag = false;
+            bool send_ok = false;
             if (tcpCom.IsPortOpen())
             {
                 // Same two steps as the limit-wave write: data to RAM at 0xC0400000, then the F6
                 // command with its length. Only module 0 is used.
                 cmdClass.DataRamSend(0, data, 0xC0400000);
                 cmdClass.cmd_F6_SpecialFlashWrite(0, address, (uint)data.Length);
-                flag = true;
+                send_ok = true;
             }
-            return flag;
+            return send_ok;
         }
 
         public List<byte> SpecialDataRead(uint address, uint length)
@@ -2163,14 +2163,14 @@ namespace MPS08B_Application
 
         string StringName2Byte(string str_name)
         {
-            byte[] sname = System.Text.Encoding.GetEncoding("Shift_JIS").GetBytes(str_name);
+            byte[] sname = Encoding.GetEncoding("Shift_JIS").GetBytes(str_name);
 
             // Keeps at most the first 31 Shift_JIS bytes. A name of 31 bytes or fewer comes back
             // unchanged.
             int p = (sname.Length >= 31) ? 31 : sname.Length;
             byte[] name = new byte[p];
             Buffer.BlockCopy(sname, 0, name, 0, p);
-            return System.Text.Encoding.GetEncoding("Shift_JIS").GetString(name);
+            return Encoding.GetEncoding("Shift_JIS").GetString(name);
         }
         #endregion
         private void ConnectBtn_Click(object sender, RoutedEventArgs e)
@@ -2355,7 +2355,7 @@ namespace MPS08B_Application
 
                 bool ApplicationLower = false;
                 bool ModuleFirmLower = false;
-                string ModuleNameArray = "";
+                string ModuleNames = "";
                 #region カウンタ 通常読み出し
                 // The counters are not overwritten while the user is typing a shot count.
                 if (!Count_Check.IsFocused)
@@ -2415,8 +2415,8 @@ namespace MPS08B_Application
                                     if (mps08_data.module[m].Version < app_ver)
                                     {
                                         ModuleFirmLower = true;
-                                        string read_sel = (m == 0) ? "Master" : "Slave " + (m).ToString();
-                                        ModuleNameArray += "  " + read_sel;
+                                        string module_name = (m == 0) ? "Master" : "Slave " + (m).ToString();
+                                        ModuleNames += "  " + module_name;
                                     }
                                 }
                             }
@@ -2425,8 +2425,8 @@ namespace MPS08B_Application
                         if (!ExistCheck[m])
                         {
                             //master slaveがつながれば　通信を確立
-                            byte f_num = (!mps08_data.module[0].exist) ? m : (byte)0;
-                            cmdClass.ModuleInformationRequest(m, mps08_data.module[f_num].fileNumber, mps08_data.module[m].TimeSetFlag);
+                            byte file_module = (!mps08_data.module[0].exist) ? m : (byte)0;
+                            cmdClass.ModuleInformationRequest(m, mps08_data.module[file_module].fileNumber, mps08_data.module[m].TimeSetFlag);
                             mps08_data.module[m].TimeSetFlag = false;
                         }
                     }
@@ -2449,7 +2449,7 @@ namespace MPS08B_Application
                         // VersionCheckDialog stops a second box from opening while one is shown.
                         Task.Run(() =>
                         {
-                            MessageBox.Show(MessageStr, (string)FindResource("MW_VersionErrorMessage") + ((ApplicationLower) ? "" : ModuleNameArray), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            MessageBox.Show(MessageStr, (string)FindResource("MW_VersionErrorMessage") + ((ApplicationLower) ? "" : ModuleNames), MessageBoxButton.OK, MessageBoxImage.Asterisk);
                             VersionCheckDialog = false;
                         });
                     }
@@ -2841,13 +2841,13 @@ namespace MPS08B_Application
 
             for (int ch = 0; ch < 32; ch++)
             {
-                BaseData c = new BaseData();
-                List<double> p = c.ReadWaveDataFile(FileName, ch, out int kind, out double al);
-                if (p != null && p.Count > 0)
+                BaseData reader = new BaseData();
+                List<double> wave = reader.ReadWaveDataFile(FileName, ch, out int samplingInterval, out double timeSpan);
+                if (wave != null && wave.Count > 0)
                 {
-                    g0.waveScreen.BaseWavePlot(ch, p, kind, displaySettingValue.BaseWavePlotDelay);
-                    g1.waveScreen.BaseWavePlot(ch, p, kind, displaySettingValue.BaseWavePlotDelay);
-                    settingsWindow.BaseWavePlot(ch, p, kind, displaySettingValue.BaseWavePlotDelay);
+                    g0.waveScreen.BaseWavePlot(ch, wave, samplingInterval, displaySettingValue.BaseWavePlotDelay);
+                    g1.waveScreen.BaseWavePlot(ch, wave, samplingInterval, displaySettingValue.BaseWavePlotDelay);
+                    settingsWindow.BaseWavePlot(ch, wave, samplingInterval, displaySettingValue.BaseWavePlotDelay);
 
                     ColorRefresh(ch);
                     ret = true;
@@ -3026,8 +3026,8 @@ namespace MPS08B_Application
                     case "Read": test_mode = CommandClass.USB_TEST_MODE.UT_READ_SUCCESS; break;
                     case "Erase": test_mode = CommandClass.USB_TEST_MODE.UT_ERASE_SUCCESS; break;
                 }
-                CommandClass.USB_TEST_MODE key = cmdClass.cmd_F5_usb_test(0, test_mode);
-                System.Windows.Forms.MessageBox.Show(mode_tag + " : " + ((key == test_mode) ? "OK" : "NG"));
+                CommandClass.USB_TEST_MODE test_result = cmdClass.cmd_F5_usb_test(0, test_mode);
+                System.Windows.Forms.MessageBox.Show(mode_tag + " : " + ((test_result == test_mode) ? "OK" : "NG"));
             }
         }
         /// <summary>
