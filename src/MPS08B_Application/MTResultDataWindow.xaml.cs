@@ -62,7 +62,7 @@ namespace MPS08B_Application
             // zero width, so the summary table keeps no empty gap.
             if (!DeleteGroup)
             {
-                DeleteButtonGroup.Visibility = System.Windows.Visibility.Collapsed;
+                DeleteButtonGroup.Visibility = Visibility.Collapsed;
                 ArrowWidth.Width = new GridLength(0, GridUnitType.Pixel);
                 DeleteWidth.Width = new GridLength(0, GridUnitType.Pixel);
             }
@@ -121,12 +121,12 @@ namespace MPS08B_Application
 
                     // Group numbers are shown one-based, e.g. `gn` 0 is headed "Group 1".
                     string Label = $" Group {gn + 1} " + $"\r\n  MD";
-                    string Binding = $"groups[{gi}].MD";
+                    string BindingPath = $"groups[{gi}].MD";
                     var MDCol = new DataGridTextColumn
                     {
                         IsReadOnly = true,
                         Header = (Label),
-                        Binding = new Binding(Binding) { StringFormat = "0.000" },
+                        Binding = new Binding(BindingPath) { StringFormat = "0.000" },
                         CellStyle = style2,
                         ElementStyle = baseStyle,
                         HeaderStyle = headerStyle,
@@ -148,12 +148,12 @@ namespace MPS08B_Application
                         decimal time = (decimal)sampleData[0].getData[gn].items[di].Time / 1000;
 
                         Label = $" Group {gn + 1} " + $"\r\n  CH{ch:00}" + $"\r\n   {time:0.00}";
-                        Binding = $"groups[{gi}].data[{di}]";
+                        BindingPath = $"groups[{gi}].data[{di}]";
                         var DataCol = new DataGridTextColumn
                         {
                             IsReadOnly = true,
                             Header = (Label),
-                            Binding = new Binding(Binding) { StringFormat = "0.00" },
+                            Binding = new Binding(BindingPath) { StringFormat = "0.00" },
                             CellStyle = style3,
                             ElementStyle = baseStyle,
                             HeaderStyle = headerStyle,
@@ -172,12 +172,12 @@ namespace MPS08B_Application
                 style.Setters.Add(new Setter(DataGridCell.ForegroundProperty, System.Windows.Media.Brushes.Black));
                 style.Setters.Add(new Setter(DataGridCell.BorderBrushProperty, System.Windows.Media.Brushes.White));
 
-                string Binding = $"groups[0].MD";
+                string BindingPath = $"groups[0].MD";
                 var TotalMDCol = new DataGridTextColumn
                 {
                     IsReadOnly = true,
                     Header = ($" Group {gn + 1} " + $"\r\n  MD"),
-                    Binding = new Binding(Binding) { StringFormat = "0.000" },
+                    Binding = new Binding(BindingPath) { StringFormat = "0.000" },
                     CellStyle = style,
                     ElementStyle = baseStyle,
                     HeaderStyle = headerStyle,
@@ -195,12 +195,12 @@ namespace MPS08B_Application
                     decimal time = (decimal)sampleData[0].getData[gn].items[di].Time / 1000;
 
                     string Label = $" Group {gn + 1} " + $"\r\n  CH{ch:00}" + $"\r\n   {time:0.00}";
-                    Binding = $"groups[0].data[{di}]";
+                    BindingPath = $"groups[0].data[{di}]";
                     var DataCol = new DataGridTextColumn
                     {
                         IsReadOnly = true,
                         Header = (Label),
-                        Binding = new Binding(Binding) { StringFormat = "0.00" },
+                        Binding = new Binding(BindingPath) { StringFormat = "0.00" },
                         CellStyle = style3,
                         ElementStyle = baseStyle,
                         HeaderStyle = headerStyle,
@@ -276,17 +276,17 @@ namespace MPS08B_Application
             }
 
             {
-                var sum = MDSet.Average();
+                var average = MDSet.Average();
                 var sqsum = 0.0;
                 foreach (var d in MDSet)
                     sqsum += d * d;
 
                 // Population standard deviation as sqrt(mean of squares minus squared mean). For
                 // {1, 3}: mean 2, squares sum 10, 10/2 - 4 = 1, std 1.
-                var std = Math.Sqrt(sqsum / MDSet.Count() - (sum * sum));
+                var std = Math.Sqrt(sqsum / MDSet.Count() - (average * average));
 
                 Tx_FileBeofore.Text = MDSet.Count.ToString();
-                Tx_AverageBeofore.Text = sum.ToString("0.00");
+                Tx_AverageBeofore.Text = average.ToString("0.00");
                 Tx_StdBeofore.Text = std.ToString("0.00");
                 Tx_UpperBeofore.Text = MDSet.Max().ToString("0.00");
                 Tx_LowerBeofore.Text = MDSet.Min().ToString("0.00");
@@ -450,15 +450,15 @@ namespace MPS08B_Application
             // If no row is within the threshold, the After fields keep their previous text.
             if (MDSet.Count == 0) { return; }
 
-            var sum = MDSet.Average();
+            var average = MDSet.Average();
             var sqsum = 0.0;
             foreach (var d in MDSet)
                 sqsum += d * d;
 
-            var std = Math.Sqrt(sqsum / MDSet.Count() - (sum * sum));
+            var std = Math.Sqrt(sqsum / MDSet.Count() - (average * average));
 
             Tx_FileAfter.Text = MDSet.Count.ToString();
-            Tx_AverageAfter.Text = sum.ToString("0.00");
+            Tx_AverageAfter.Text = average.ToString("0.00");
             Tx_StdAfter.Text = std.ToString("0.00");
             Tx_UpperAfter.Text = MDSet.Max().ToString("0.00");
             Tx_LowerAfter.Text = MDSet.Min().ToString("0.00");
@@ -497,7 +497,7 @@ namespace MPS08B_Application
                 }
 
                 int item_pos = 0;
-                bool flag = false;
+                bool useSecondColumn = false;
 
                 // `item_pos` walks `ItemNameList` in the same non-null group order it was built
                 // in.
@@ -507,9 +507,9 @@ namespace MPS08B_Application
                     {
                         for (int j = 0; j < data.ItemDiagnosis[i].Length; j++)
                         {
-                            // `flag` flips after each non-null group, so neighbouring groups fill
+                            // `useSecondColumn` flips after each non-null group, so neighbouring groups fill
                             // alternate columns, `ItemDiagnosis_0` and `ItemDiagnosis_1`.
-                            if (!flag)
+                            if (!useSecondColumn)
                             {
                                 list.Add(new Item()
                                 {
@@ -527,7 +527,7 @@ namespace MPS08B_Application
                             }
                         }
 
-                        flag = !flag;
+                        useSecondColumn = !useSecondColumn;
                     }
                 }
 

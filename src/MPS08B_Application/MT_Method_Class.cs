@@ -6,11 +6,6 @@ using System.Xml.Serialization;
 
 //0. MT Method 클래스
 
-//1. MT Method 컨스트 값 설정 : 완료
-//2. MT Method Class List, Class Data : 완료
-//3. MT Method 기본 함수(MakeCorrelation, GetMDValue) : 완료
-//4. MT Method Use 함수(MakeDiagnosisItems, ItemDiagnosis) : 완료
-
 //3. 쓰레드
 //3-1. 기본적으로 Parallel For 구조 사용
 
@@ -254,10 +249,10 @@ namespace MPS08B_Application
             }
 
             // Input is normalized with the reference statistics, not its own.
-            double[] nomalize_data = new double[ItemNum];
+            double[] normalize_data = new double[ItemNum];
             Parallel.For(0, ItemNum, i =>
             {
-                nomalize_data[i] = (data[i] - sampleDatas[i].Average) / sampleDatas[i].StandardDeviation;
+                normalize_data[i] = (data[i] - sampleDatas[i].Average) / sampleDatas[i].StandardDeviation;
             });
 
             double[] value = new double[ItemNum];
@@ -267,9 +262,9 @@ namespace MPS08B_Application
             {
                 for (int j = 0; j < ItemNum; j++)
                 {
-                    value[i] += nomalize_data[j] * CorrelationInverse[i][j];
+                    value[i] += normalize_data[j] * CorrelationInverse[i][j];
                 }
-                value[i] *= nomalize_data[i];
+                value[i] *= normalize_data[i];
             });
 
             MD_Value = value.Sum() / ItemNum;
@@ -437,9 +432,9 @@ namespace MPS08B_Application
             // iteration writes only its own slot.
             Parallel.For(0, ItemNum, i =>
             {
-                double nomalize_data = (data[i] - this.sampleDatas[i].Average) / this.sampleDatas[i].StandardDeviation;
+                double normalize_data = (data[i] - this.sampleDatas[i].Average) / this.sampleDatas[i].StandardDeviation;
                 Diagnosis[i] = new List<double>();
-                Diagnosis[i].Add(nomalize_data * nomalize_data);
+                Diagnosis[i].Add(normalize_data * normalize_data);
             });
 
             int index = 0;
@@ -448,12 +443,12 @@ namespace MPS08B_Application
                 for (int j = i + 1; j < this.ItemNum; j++)
                 {
                     double[] two_item = new double[2] { data[i], data[j] };
-                    double reuslt;
+                    double result;
                     // The pair index relies on MakeDiagnosisItems adding pairs in the same (i, j)
                     // order as these loops, (0,1), (0,2), …, (1,2), …. Changing either loop order
                     // assigns MD values to the wrong items. A pair whose model could not be made
                     // gives no MD and adds nothing.
-                    if (!this.two_item_check[index++].GetMDValue(out reuslt, two_item))
+                    if (!this.two_item_check[index++].GetMDValue(out result, two_item))
                     {
                         continue;
                     }
@@ -464,7 +459,7 @@ namespace MPS08B_Application
                     {
                         if (k == i || k == j)
                         {
-                            Diagnosis[k].Add(reuslt);
+                            Diagnosis[k].Add(result);
                         }
                     }
                 }

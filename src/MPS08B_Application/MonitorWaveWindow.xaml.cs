@@ -245,7 +245,7 @@ namespace MPS08B_Application
 
         }
 
-        private void Window_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             dispatcherTimer = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Normal);
             dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 10);
@@ -332,17 +332,17 @@ namespace MPS08B_Application
                     string[] line = sr.ReadLine().Split(',');
                     if (line[0] == "Elapsed Time")
                     {
-                        int convert = 0;
+                        int mask = 0;
                         for (int i = 1; i < line.Length; i++)
                         {
                             if (line[i].Length == 4 && line[i].StartsWith("CH", StringComparison.OrdinalIgnoreCase))
                             {
-                                int h = (line[i][2] - 0x30) * 10 + (line[i][3] - 0x30) - 1;
-                                convert |= (1 << h);
+                                int ch = (line[i][2] - 0x30) * 10 + (line[i][3] - 0x30) - 1;
+                                mask |= (1 << ch);
                             }
                         }
 
-                        return convert;
+                        return mask;
                     }
                 }
             }
@@ -368,10 +368,10 @@ namespace MPS08B_Application
             for (int fileCnt = 0; fileCnt < FileFullPathList.Count; fileCnt++)
             {
                 BaseData wf = new BaseData();
-                List<double> readData = wf.ReadWaveDataFile(FileFullPathList[fileCnt], sel_ch, out int Interval, out double TimeSpan);
+                List<double> readData = wf.ReadWaveDataFile(FileFullPathList[fileCnt], sel_ch, out int Interval, out double timeSpan);
                 if (readData == null)
                 {
-                    if(ListRemove == true)
+                    if(ListRemove)
                     {
                         FileFullPathList.RemoveAt(fileCnt);
                         FileListBox.Items.RemoveAt(fileCnt);
@@ -392,9 +392,9 @@ namespace MPS08B_Application
                         {
                             // TimeSpanSec only grows here, so the time axis fits the longest
                             // recording read.
-                            if (TimeSpanSec < TimeSpan)
+                            if (TimeSpanSec < timeSpan)
                             {
-                                TimeSpanSec = TimeSpan;
+                                TimeSpanSec = timeSpan;
                             }
 
                             SensorData.Add(readData);
@@ -416,7 +416,7 @@ namespace MPS08B_Application
 
 
         //平均値のCSV形式での保存
-        private void AverageSaveFuncion()
+        private void AverageSaveFunction()
         {
             SaveFileDialog sfd = new SaveFileDialog();
             sfd.Filter = (string)FindResource("CS_CSV_Fileter");
@@ -510,13 +510,12 @@ namespace MPS08B_Application
                     ChannelCmbBox.Items.Clear();
                     int ReadUseCheckFlag = 0;
 
-                    foreach (string str in ofd.FileNames)
+                    foreach (string sourceFilePath in ofd.FileNames)
                     {
-                        string sourceFilePath = str;
                         FileFullPathList.Add(sourceFilePath);
 
                         CheckBox chk = new CheckBox();
-                        chk.Content = System.IO.Path.GetFileName(sourceFilePath);
+                        chk.Content = Path.GetFileName(sourceFilePath);
                         chk.IsChecked = true;
                         chk.Click += new RoutedEventHandler(FileUseCheckChecked);
                         FileListBox.Items.Add(chk);
@@ -547,7 +546,7 @@ namespace MPS08B_Application
 
 
         //モニターウェーブの保存
-        private void MonitorWaveSaveFunciton()
+        private void MonitorWaveSaveFunction()
         {
             decimal? st = EffectiveStartTime.Value;
             decimal? ed = EffectiveEndTime.Value;
@@ -643,12 +642,12 @@ namespace MPS08B_Application
             }
         }
 
-        private void FileHandler(object sender, System.Windows.RoutedEventArgs e)
+        private void FileHandler(object sender, RoutedEventArgs e)
         {
             switch (((Button)sender).Tag as string)
             {
                 case "AverageSave":
-                    AverageSaveFuncion();
+                    AverageSaveFunction();
                     break;
                 case "MeasureOpen":
                     MeasureOpenFunction();
@@ -656,7 +655,7 @@ namespace MPS08B_Application
                 case "MonitorOpen":
                     break;
                 case "MonitorSave":
-                    MonitorWaveSaveFunciton();
+                    MonitorWaveSaveFunction();
                     break;
                 case "MonitorOverWrite":
                     break;
@@ -679,7 +678,7 @@ namespace MPS08B_Application
             }
         }
 
-        private void CursolChangeHandler(object sender, System.Windows.RoutedEventArgs e)
+        private void CursolChangeHandler(object sender, RoutedEventArgs e)
         {
             ToggleButton btn = (ToggleButton)sender;
             switch (btn.Tag.ToString())
@@ -718,7 +717,7 @@ namespace MPS08B_Application
 
         }
 
-        private void ViewFitHandler(object sender, System.Windows.RoutedEventArgs e)
+        private void ViewFitHandler(object sender, RoutedEventArgs e)
         {
             Button btn = (Button)sender;
             double st = (double)EffectiveStartTime.Value.GetValueOrDefault();
@@ -741,7 +740,7 @@ namespace MPS08B_Application
                     break;
             }
         }
-        private void FileUseCheckChecked(object sender, System.Windows.RoutedEventArgs e)
+        private void FileUseCheckChecked(object sender, RoutedEventArgs e)
         {
             ChangeCounter = 10;
         }
@@ -842,8 +841,8 @@ namespace MPS08B_Application
             start = (start < 0) ? 0 : start;
 
             int end = NowPoint + AllowedTimePoint;
-            int length = SensorData.Count - 1;
-            end = (end > length) ? length : end;
+            int lastIndex = SensorData.Count - 1;
+            end = (end > lastIndex) ? lastIndex : end;
             double[] arr = new double[end - start + 1];
 
             SensorData.CopyTo(start, arr, 0, arr.Length);
@@ -890,13 +889,13 @@ namespace MPS08B_Application
         {
             SensorAverage.Clear();
             List<int> count = new List<int>();
-            for (int user = 0; user < SensorData.Count(); user++)
+            for (int filecnt = 0; filecnt < SensorData.Count(); filecnt++)
             {
-                editorWaveData.SourceWaveVisible(DataUseFlag[user], user);
+                editorWaveData.SourceWaveVisible(DataUseFlag[filecnt], filecnt);
 
-                if (DataUseFlag[user])
+                if (DataUseFlag[filecnt])
                 {
-                    count.Add(SensorData[user].Count());
+                    count.Add(SensorData[filecnt].Count());
                 }
             }
 
@@ -977,7 +976,7 @@ namespace MPS08B_Application
         {
             ChangeCounter = 10;
         }
-        private void ValueChangeHandler(object sender, System.EventArgs e)
+        private void ValueChangeHandler(object sender, EventArgs e)
         {
             // Gates ValueChanged and LostFocus during programmatic updates. The Enter key and spin
             // events always schedule a recalculation.
@@ -995,7 +994,7 @@ namespace MPS08B_Application
             }
         }
 
-        private void CloseHandler(object sender, System.Windows.RoutedEventArgs e)
+        private void CloseHandler(object sender, RoutedEventArgs e)
         {
             this.Close();
         }
@@ -1068,13 +1067,13 @@ namespace MPS08B_Application
             {
                 // The low word of wParam is the new horizontal DPI. For example, 120 gives 1.25.
                 // pixel_ratio is static, so it is shared by every instance.
-                int uMsg = (int)wParam;
+                int wParamInt = (int)wParam;
                 //下位2バイトが横方向のDPI値。
-                uint wParamUInt = (uint)uMsg & 0xFFFF;
+                uint wParamUInt = (uint)wParamInt & 0xFFFF;
                 pixel_ratio = (double)wParamUInt / 96;
-                System.Console.WriteLine("DPI Changed : " + string.Format(" pix : {0} , pixel_ratio {1}", wParamUInt,pixel_ratio));
+                Console.WriteLine("DPI Changed : " + string.Format(" pix : {0} , pixel_ratio {1}", wParamUInt,pixel_ratio));
             }
-            return System.IntPtr.Zero;
+            return IntPtr.Zero;
         }
 
     }
