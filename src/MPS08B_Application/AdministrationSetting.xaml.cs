@@ -49,7 +49,7 @@ namespace MPS08B_Application
             using (var dialog = new CommonOpenFileDialog())
             {
                 // Fallback start folder, used when the current text is not an existing folder.
-                dialog.InitialDirectory = System.Environment.CurrentDirectory;
+                dialog.InitialDirectory = Environment.CurrentDirectory;
                 // Default target if the button's Tag matches no case below.
                 TextBox targetTxt = this.DataDirTxt;
                 string tag = ((Button)sender).Tag as string;
@@ -76,7 +76,7 @@ namespace MPS08B_Application
                     string add_DirectoryName = dialog.FileName;
                     // The trailing backslash keeps a sibling such as "C:\AppX" from matching a
                     // current directory of "C:\App".
-                    string current_Directory = System.Environment.CurrentDirectory + "\\";
+                    string current_Directory = Environment.CurrentDirectory + "\\";
                     if (add_DirectoryName.StartsWith(current_Directory))
                     {
                         // Folders under the working directory are stored relative. For example,

@@ -14,8 +14,8 @@ namespace MPS08B_Application
         {
             // Unparsable input becomes 0 rather than a binding error; a null value throws on
             // ToString.
-            bool Cv = double.TryParse(value.ToString(), out double vl);
-            return Cv ? vl : 0;
+            bool parsed = double.TryParse(value.ToString(), out double result);
+            return parsed ? result : 0;
         }
     }
 }

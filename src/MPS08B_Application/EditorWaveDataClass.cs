@@ -68,8 +68,8 @@ namespace MPS08B_Application
             StandardDeviationUpDataPlot.LineColor = System.Drawing.Color.FromArgb(System.Drawing.Color.Red.ToArgb() & 0x00FFFFFF | unchecked((int)0x80000000));
             StandardDeviationUpDataPlot.Visible = true;
             StandardDeviationUpDataPlot.BasePlot = StandardDeviationDownDataPlot;
-            StandardDeviationUpDataPlot.FillBase = NationalInstruments.UI.XYPlotFillBase.Plot;
-            StandardDeviationUpDataPlot.FillMode = NationalInstruments.UI.PlotFillMode.Fill;
+            StandardDeviationUpDataPlot.FillBase = XYPlotFillBase.Plot;
+            StandardDeviationUpDataPlot.FillMode = PlotFillMode.Fill;
             StandardDeviationUpDataPlot.FillToBaseColor = System.Drawing.Color.FromArgb(System.Drawing.Color.Red.ToArgb() & 0x00FFFFFF | 0x40000000);
             SensorLineDraw(StandardDeviationDownDataPlot, LowerLimitData, interval);
             StandardDeviationDownDataPlot.LineColor = System.Drawing.Color.FromArgb(System.Drawing.Color.Red.ToArgb() & 0x00FFFFFF | unchecked((int)0x80000000));

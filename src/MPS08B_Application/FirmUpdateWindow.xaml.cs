@@ -22,14 +22,14 @@ namespace MPS08B_Application
         /// Default load address for a chosen file; .hex and .mot imports overwrite it with the
         /// address parsed from the file.
         /// </summary>
-        uint Select_CPU_ROM_Address = 0x08000000;
+        uint Select_CPU_ROM_Address = FirmWareInformation.CPU_ROM_Address;
 
         STMUpdate stmUpdate = new STMUpdate();
         /// <summary>
         /// Temporary image written next to the executable for the USB path, overwritten on each USB
         /// update.
         /// </summary>
-        string BinfileName = System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName) + @"\b.bin";
+        string BinfileName = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\b.bin";
 
         byte[] BuiltInData;
         byte[] SelectBinaryData;
@@ -134,7 +134,7 @@ namespace MPS08B_Application
                     break;
 
                 default:
-                    System.Windows.MessageBox.Show("Device No Select.");
+                    MessageBox.Show("Device No Select.");
                     return;
             }
 
@@ -151,14 +151,14 @@ namespace MPS08B_Application
             }
             else
             {
-                System.Windows.MessageBox.Show("File Select Error.");
+                MessageBox.Show("File Select Error.");
                 return;
             }
 
             if (MPS_CmbBox.Text == "USB")
             {
                 // The USB writer takes a file path, so the image is first saved to disk.
-                using (System.IO.BinaryWriter sw = new System.IO.BinaryWriter(System.IO.File.Open(BinfileName, System.IO.FileMode.Create)))
+                using (BinaryWriter sw = new BinaryWriter(File.Open(BinfileName, FileMode.Create)))
                 {
                     sw.Write(bin_data);
                 }
@@ -171,7 +171,7 @@ namespace MPS08B_Application
             // The image is staged in module SDRAM at this address, then copied to ROM by
             // FirmwareUpdate.
             uint CPU_SDRAM_Buffer_Address = 0xC0300000;
-            System.Threading.Tasks.Task.Run(() => { 
+            Task.Run(() => { 
                 // progress_value is passed by ref so the send can advance the bar while it runs.
                 bool ret = mainWindow.cmdClass.DataRamSend(module_id, bin_data, CPU_SDRAM_Buffer_Address, ref progress_value);
                 if (ret == true)
@@ -180,7 +180,7 @@ namespace MPS08B_Application
                     // Progress restarts at 5, then the 20 sleeps below take it to 25 over about 2
                     // seconds.
                     progress_value = 5;
-                    bool force_close = false;
+                    bool module_returned = false;
                     if (module_id == FirmWareInformation.MASTER_MODULE_ID)
                     {
                         // Updating the master closes the TCP port, since that module restarts.
@@ -209,7 +209,7 @@ namespace MPS08B_Application
                         {
                             if (mainWindow.firmware_update_after_port_check == false)
                             {
-                                force_close = true;
+                                module_returned = true;
                                 break;
                             }
                         }
@@ -218,7 +218,7 @@ namespace MPS08B_Application
                             // A slave is taken as updated once it is reported as present again.
                             if (mainWindow.mps08_data.module[module_id].exist == true)
                             {
-                                force_close = true;
+                                module_returned = true;
                                 break;
                             }
                         }
@@ -227,14 +227,14 @@ namespace MPS08B_Application
                     // only if it did.
                     progress_value = 100;
 
-                    if (force_close == true)
+                    if (module_returned == true)
                     {
-                        System.Windows.MessageBox.Show("FirmwareUpdate OK!");
+                        MessageBox.Show("FirmwareUpdate OK!");
                     }
                 }
                 else
                 {
-                    System.Windows.MessageBox.Show("Error");
+                    MessageBox.Show("Error");
                 }
             });
         }
@@ -286,12 +286,12 @@ namespace MPS08B_Application
                 index++;
             }
 
-            string strings = new string(char_list.ToArray());
+            string header_text = new string(char_list.ToArray());
             // Valid only if the text begins with the marker line; what follows the marker becomes
             // the information shown.
-            if (strings.StartsWith("$Header$\r\n"))
+            if (header_text.StartsWith("$Header$\r\n"))
             {
-                Information = strings.Replace("$Header$\r\n", "");
+                Information = header_text.Replace("$Header$\r\n", "");
             }
 
             // A header whose text is exactly "Unkown" after the marker is also rejected.
@@ -318,8 +318,8 @@ namespace MPS08B_Application
 
             ofd.Filter = "bin file(*.bin)|*.bin|hex file(*.hex)|*.hex|All File|*.*";
             ofd.Title = "Select program hex file";
-            bool? result1 = ofd.ShowDialog();			// 表示
-            if (result1 != true)
+            bool? result = ofd.ShowDialog();			// 表示
+            if (result != true)
             {
                 return;
             }

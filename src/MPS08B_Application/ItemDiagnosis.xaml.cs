@@ -67,7 +67,7 @@ namespace MPS08B_Application
             MyPlotModel.Axes.Add(X_Axis);
 
             // A left-button drag pans the plot instead of showing a tracker.
-            OxyPlot.PlotController controller = new PlotController();
+            PlotController controller = new PlotController();
             controller.BindMouseDown(OxyMouseButton.Left, PlotCommands.PanAt);
             ItemPlot.Controller = controller;
 

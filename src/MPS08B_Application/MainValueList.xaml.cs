@@ -52,8 +52,8 @@ namespace MPS08B_Application
         /// </summary>
         public void SelDataInit()
         {
-            int i = typicalData0.SelectedIndex;
-            int j = typicalData1.SelectedIndex;
+            int savedIndex0 = typicalData0.SelectedIndex;
+            int savedIndex1 = typicalData1.SelectedIndex;
 
             typicalData0.SelectionChanged -= typicalData_SelectionChanged;
             typicalData1.SelectionChanged -= typicalData_SelectionChanged;
@@ -72,8 +72,8 @@ namespace MPS08B_Application
                 };
             typicalData0.ItemsSource = comboResName;
             typicalData1.ItemsSource = comboResName;
-            typicalData0.SelectedIndex = i;
-            typicalData1.SelectedIndex = j;
+            typicalData0.SelectedIndex = savedIndex0;
+            typicalData1.SelectedIndex = savedIndex1;
             typicalData0.SelectionChanged += typicalData_SelectionChanged;
             typicalData1.SelectionChanged += typicalData_SelectionChanged;
         }
@@ -141,15 +141,15 @@ namespace MPS08B_Application
                         case 0: setString[i] = lineData.PeakVal.ToString("#,0.0"); break;
                         // Integral-type values are divided by 1000 before display; for example, an
                         // IntegralVal of 12345 is shown as "12.3".
-                        case 1: setString[i] = ((double)lineData.IntegralVal / 1000).ToString("#,0.0"); break;
+                        case 1: setString[i] = (lineData.IntegralVal / 1000).ToString("#,0.0"); break;
                         // PeakTime is also divided by 1000 but keeps three decimals, so 1500 is
                         // shown as "1.500".
                         case 2: setString[i] = ((double)lineData.PeakTime / 1000).ToString("#,0.000"); break;
-                        case 3: setString[i] = ((double)lineData.PeakIntegral / 1000).ToString("#,0.0"); break;
+                        case 3: setString[i] = (lineData.PeakIntegral / 1000).ToString("#,0.0"); break;
                         case 4: setString[i] = (lineData.pointVal).ToString("#,0.0"); break;
                         case 5: setString[i] = (lineData.sectionAverage).ToString("#,0.0"); break;
-                        case 6: setString[i] = ((double)lineData.SectionIntegral_1 / 1000).ToString("#,0.0"); break;
-                        case 7: setString[i] = ((double)lineData.SectionIntegral_2 / 1000).ToString("#,0.0"); break;
+                        case 6: setString[i] = (lineData.SectionIntegral_1 / 1000).ToString("#,0.0"); break;
+                        case 7: setString[i] = (lineData.SectionIntegral_2 / 1000).ToString("#,0.0"); break;
                         case 8: setString[i] = lineData.EjectPeak.ToString("#,0.0"); break;
 
                     }

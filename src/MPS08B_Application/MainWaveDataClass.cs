@@ -89,26 +89,26 @@ namespace MPS08B_Application
         public void ColorRefresh(int ch, DisplaySettingValue displaySettingValue, System.Windows.Media.Color c, int now_line_counter)
         {
             ColorRec[ch].Fill = new SolidColorBrush(c);
-            System.Drawing.Color c_0 = System.Drawing.Color.FromArgb(255, c.R, c.G, c.B);
-            System.Drawing.Color c_1 = System.Drawing.Color.FromArgb(displaySettingValue.OverWriteTransparent * 255 / 100, c.R, c.G, c.B);
-            System.Drawing.Color c_2 = System.Drawing.Color.FromArgb(displaySettingValue.MonitoringLineTransparent * 255 / 100, c.R, c.G, c.B);
-            System.Drawing.Color c_3 = System.Drawing.Color.FromArgb(displaySettingValue.MonitoringAreaTransparent * 255 / 100, c.R, c.G, c.B);
+            System.Drawing.Color nowLineColor = System.Drawing.Color.FromArgb(255, c.R, c.G, c.B);
+            System.Drawing.Color overWriteColor = System.Drawing.Color.FromArgb(displaySettingValue.OverWriteTransparent * 255 / 100, c.R, c.G, c.B);
+            System.Drawing.Color monitoringLineColor = System.Drawing.Color.FromArgb(displaySettingValue.MonitoringLineTransparent * 255 / 100, c.R, c.G, c.B);
+            System.Drawing.Color monitoringAreaColor = System.Drawing.Color.FromArgb(displaySettingValue.MonitoringAreaTransparent * 255 / 100, c.R, c.G, c.B);
 
-            monitorPlots[ch].ColorSet(c_2, c_3);
+            monitorPlots[ch].ColorSet(monitoringLineColor, monitoringAreaColor);
 
             for (int i = 0; i < 100; i++)
             {
                 // The current line is drawn fully opaque; all other stored lines use the overwrite
                 // transparency.
-                pplot[i][ch].LineColor = now_line_counter != i ? c_1 : c_0;
+                pplot[i][ch].LineColor = now_line_counter != i ? overWriteColor : nowLineColor;
             }
 
-            System.Drawing.Color c_4 = System.Drawing.Color.FromArgb(displaySettingValue.MonitorTransparent * 255 / 100, c.R, c.G, c.B);
-            System.Drawing.Color c5 = System.Drawing.Color.FromArgb(displaySettingValue.BaseWaveTransparent * 255 / 100, c.R, c.G, c.B);
+            System.Drawing.Color monitorColor = System.Drawing.Color.FromArgb(displaySettingValue.MonitorTransparent * 255 / 100, c.R, c.G, c.B);
+            System.Drawing.Color baseWaveColor = System.Drawing.Color.FromArgb(displaySettingValue.BaseWaveTransparent * 255 / 100, c.R, c.G, c.B);
             for (int i = 0; i < 2; i++)
             {
-                LimitPlot[i][ch].FillToBaseColor = c_4;
-                BasePlot[ch].LineColor = c5;
+                LimitPlot[i][ch].FillToBaseColor = monitorColor;
+                BasePlot[ch].LineColor = baseWaveColor;
             }
         }
 

@@ -148,7 +148,7 @@ namespace MPS08B_Application
         public void Plot(PLOT_TYPE plot, int ch, bool displayCheck)
         {
             NationalInstruments.UI.WaveformPlot wplot = null;
-            bool flag = false;
+            bool visible = false;
 
             // Only PLOT_MonitorWaveLine is handled; every other type leaves wplot null and changes
             // nothing.
@@ -156,10 +156,10 @@ namespace MPS08B_Application
             {
                 wplot = MonitorWaveLine;
                 // ch must be 0 to 31. If displayCheck is false or no upper limits exist for ch,
-                // flag stays false and the band is hidden.
+                // visible stays false and the band is hidden.
                 if (displayCheck && UpperLimitData[ch] != null)
                 {
-                    flag = true;
+                    visible = true;
                     // Interval is given in ms and converted to seconds; for example, 50 ms plots
                     // points 0.05 apart starting at 0.
                     wplot.PlotY(UpperLimitData[ch], 0, (double)LimitInterval * 0.001);
@@ -170,7 +170,7 @@ namespace MPS08B_Application
             }
             if (wplot != null)
             {
-                wplot.Visible = flag;
+                wplot.Visible = visible;
             }
         }
 

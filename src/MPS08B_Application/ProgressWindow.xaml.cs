@@ -19,16 +19,16 @@ namespace MPS08B_Application
             mw = _mw;
             Owner = Window.GetWindow(mw);
             // ProgressBar邨碁℃譎る俣
-            dispatcherTimer = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Normal);
-            dispatcherTimer.Interval = new System.TimeSpan(0, 0, 0, 0, 10);
-            dispatcherTimer.Tick += new System.EventHandler(dispatcherTimer_Tick);
+            dispatcherTimer = new DispatcherTimer(DispatcherPriority.Normal);
+            dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 10);
+            dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
             dispatcherTimer.Start();
         }
 
         private MTMethodSettingWindow mw;
         private DispatcherTimer dispatcherTimer;
-        private int SucceccDisp;
-        private void dispatcherTimer_Tick(object sender, System.EventArgs e)
+        private int SuccessDisp;
+        private void dispatcherTimer_Tick(object sender, EventArgs e)
         {
             pBar.Maximum = mw.FileN;
             pBar.Value = mw.FileCount;
@@ -36,7 +36,7 @@ namespace MPS08B_Application
             {
                 // Once all files are done the bar stays full for about 11 more ticks (roughly 110
                 // ms at 10 ms) before closing, so the finished state is visible.
-                if(SucceccDisp++ > 10)
+                if(SuccessDisp++ > 10)
                 {
                     Close();
                 }

@@ -104,11 +104,11 @@ namespace MPS08B_Application
                 {
                     int ch = j + (8 * i);
                     sensorTextBlock[ch] = new SensorTextBlock(j);
-                    SensorTextBlock sensorTextBlock1 = sensorTextBlock[ch];
-                    grid.Children.Add(sensorTextBlock1.SensorType);
-                    grid.Children.Add(sensorTextBlock1.SensorVal);
-                    grid.Children.Add(sensorTextBlock1.SensorHosei);
-                    grid.Children.Add(sensorTextBlock1.Shape);
+                    SensorTextBlock row = sensorTextBlock[ch];
+                    grid.Children.Add(row.SensorType);
+                    grid.Children.Add(row.SensorVal);
+                    grid.Children.Add(row.SensorHosei);
+                    grid.Children.Add(row.Shape);
                 }
             }
 

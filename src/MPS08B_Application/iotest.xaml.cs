@@ -35,7 +35,7 @@ namespace MPS08B_Application
                     Rectangle rec = new Rectangle();
                     rec.Margin = new Thickness(3);
                     rec.Fill = Brushes.Gray;
-                    rec.SetValue(Grid.ColumnProperty, (int)i);
+                    rec.SetValue(Grid.ColumnProperty, i);
                     rec.SetValue(Grid.RowProperty, 0);
                     grid.Children.Add(rec);
                     IN_Rec[i] = rec;
@@ -47,7 +47,7 @@ namespace MPS08B_Application
                             Text="IN "+ (i+1).ToString() 
                         } 
                     };
-                    viewbox.SetValue(Grid.ColumnProperty, (int)i);
+                    viewbox.SetValue(Grid.ColumnProperty, i);
                     viewbox.SetValue(Grid.RowProperty, 0);
                     grid.Children.Add(viewbox);
 
@@ -130,7 +130,7 @@ namespace MPS08B_Application
                     Rectangle rec = new Rectangle();
                     rec.Margin = new Thickness(3);
                     rec.Fill = Brushes.Gray;
-                    rec.SetValue(Grid.ColumnProperty, (int)c);
+                    rec.SetValue(Grid.ColumnProperty, c);
                     rec.SetValue(Grid.RowProperty, r);
                     grid.Children.Add(rec);
                     Switch_Rec[i] = rec;
@@ -140,7 +140,7 @@ namespace MPS08B_Application
                         Margin = new Thickness(10), 
                         Child = new TextBlock() { Text = txts[i] } 
                     };
-                    viewbox.SetValue(Grid.ColumnProperty, (int)c);
+                    viewbox.SetValue(Grid.ColumnProperty, c);
                     viewbox.SetValue(Grid.RowProperty, r);
                     grid.Children.Add(viewbox);
                 }
@@ -195,13 +195,13 @@ namespace MPS08B_Application
                 return (ushort)value;
             }
             public bool getDAC(int ci,out ushort value){
-                int UnitLimitSpeed = 100;
+                int unitScale = 100;
                 value = 0;
                 // The up-down control can be cleared to null. Then value stays 0 and false is
                 // returned, so the caller keeps the last code it stored for that channel.
                 if (DAC_Num[ci].Value != null)
                 {
-                    decimal? dV = DAC_Num[ci].Value * UnitLimitSpeed;
+                    decimal? dV = DAC_Num[ci].Value * unitScale;
                     // Worked example: 10.75 × 100 = 1075, and 1075 / 1075 × 65535 = 65535, so the
                     // top of the range maps to full scale. 5.0 gives 500 / 1075 × 65535 ≈ 30481.3,
                     // and the cast truncates that to 30481. If Maximum is raised above 10.75, the
