@@ -52,7 +52,7 @@ namespace MPS08B_Application
         /// Set before Close when the window is really to be closed; otherwise Closing only hides it.
         /// </summary>
         public bool TrueClose { get; set; }
-        public string UnitSpaceDirectry
+        public string UnitSpaceDirectory
         {
             get { return UnitSpaceTxt.Text; }
             set { UnitSpaceTxt.Text = value; }
@@ -324,7 +324,7 @@ namespace MPS08B_Application
         }
 
         /// <summary>
-        /// Reads every CSV of UnitSpaceDirectry with ProgressWindow shown, and makes the unit space.
+        /// Reads every CSV of UnitSpaceDirectory with ProgressWindow shown, and makes the unit space.
         /// Returns DataEnable; false also when stopped or when there is nothing to read.
         /// </summary>
         private bool MakeUnitSpace(List<MT_Channel> list)
@@ -332,7 +332,7 @@ namespace MPS08B_Application
             string[] files;
             try
             {
-                files = Directory.GetFiles(UnitSpaceDirectry, "*.csv");
+                files = Directory.GetFiles(UnitSpaceDirectory, "*.csv");
             }
             catch
             {

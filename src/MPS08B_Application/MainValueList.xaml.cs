@@ -15,14 +15,14 @@ namespace MPS08B_Application
         /// There is one entry per channel, and the index matches the channel number starting from
         /// 0.
         /// </summary>
-        public ValueGridDataClass[] valueGirdData = new ValueGridDataClass[32];
+        public ValueGridDataClass[] valueGridData = new ValueGridDataClass[32];
 
         public MainValueList()
         {
             InitializeComponent();
             for (int i = 0; i < 32; i++)
             {
-                valueGirdData[i] = new ValueGridDataClass(i, Val_grid);
+                valueGridData[i] = new ValueGridDataClass(i, Val_grid);
             }
         }
 
@@ -35,8 +35,8 @@ namespace MPS08B_Application
             // 各コンボボックスの選択位置を入力する。
             for (int i = 0; i < 32; i++)
             {
-                valueGirdData[i].typicalDataIndex[0] = typicalData0.SelectedIndex;
-                valueGirdData[i].typicalDataIndex[1] = typicalData1.SelectedIndex;
+                valueGridData[i].typicalDataIndex[0] = typicalData0.SelectedIndex;
+                valueGridData[i].typicalDataIndex[1] = typicalData1.SelectedIndex;
             }
         }
 

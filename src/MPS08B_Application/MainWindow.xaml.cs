@@ -915,7 +915,7 @@ namespace MPS08B_Application
 
                 for (int i = 0; i < 32; i++)
                 {
-                    MainValueList.valueGirdData[i].ValueSet(lineDatas[i]);
+                    MainValueList.valueGridData[i].ValueSet(lineDatas[i]);
 
                     for (int wvscr = 0; wvscr < 2; wvscr++)
                     {
@@ -1245,7 +1245,7 @@ namespace MPS08B_Application
                 // because data is accepted only after a start frame.
                 g0.waveScreen.pplot[now_line_counter][ch].PlotYAppend(ni_data[ch].ToArray());
                 g1.waveScreen.pplot[now_line_counter][ch].PlotYAppend(ni_data[ch].ToArray());
-                lineDatas[ch].se(ni_data[ch], mps08_data.samplingTime, end_flag);
+                lineDatas[ch].DataSet(ni_data[ch], mps08_data.samplingTime, end_flag);
             }
         }
         void Cmd0A_Function(CMD_0A_START cmd_str, List<double>[] ni_data, ref bool ni_data_have)
@@ -1397,7 +1397,7 @@ namespace MPS08B_Application
                             MonitorViewFlag[i] = true;
                             p0.Visible = mainGraph.waveScreen.ch_chk[i].IsChecked ?? false;
                             mainGraph.waveScreen.ch_chk[i].Background = Brushes.Transparent;
-                            MainValueList.valueGirdData[i].MaskSet(Brushes.Transparent);
+                            MainValueList.valueGridData[i].MaskSet(Brushes.Transparent);
                         }
                     }
                     else
@@ -1405,7 +1405,7 @@ namespace MPS08B_Application
                         MonitorViewFlag[i] = false;
                         p0.Visible = false;
                         mainGraph.waveScreen.ch_chk[i].Background = Brushes.Gray;
-                        MainValueList.valueGirdData[i].MaskSet(Brushes.Gray);
+                        MainValueList.valueGridData[i].MaskSet(Brushes.Gray);
                     }
                     // The X step is in seconds: 1 ms sampling gives 0.001.
                     p0.DefaultIncrement = mps08_data.samplingTime * 0.001;
@@ -1515,7 +1515,7 @@ namespace MPS08B_Application
                         ni_data[wv].Add(data);
                         sb.Append(dataFileSaveStreamClass.ftoa(data) + ",");
                         ni_data_have = true;
-                        lineDatas[wv].FinalDataSe(ch_statusReceve[wv]);
+                        lineDatas[wv].FinalDataSet(ch_statusReceve[wv]);
                     }
                 }
                 sb.AppendLine();
@@ -1766,7 +1766,7 @@ namespace MPS08B_Application
             // Entries 0 to 31 of ErrorChannelDisplay are ErrorCH01 to ErrorCH32, in channel order.
             for (int i = 0; i < 32; i++)
             {
-                MainValueList.valueGirdData[i].ColorSet(lineColor.getBrush(i), LineColorChange);
+                MainValueList.valueGridData[i].ColorSet(lineColor.getBrush(i), LineColorChange);
                 ErrorChannelDisplay.Add(ErrorCH01);
                 ErrorChannelDisplay.Add(ErrorCH02);
                 ErrorChannelDisplay.Add(ErrorCH03);
@@ -1897,7 +1897,7 @@ namespace MPS08B_Application
                 int ch_num = i % 8;
 
                 // Names come from each module's own current file number.
-                MainValueList.valueGirdData[i].ChannelNameSet(i, mps08_data.module[module_num].file[mps08_data.module[module_num].fileNumber].channel_name[ch_num]);
+                MainValueList.valueGridData[i].ChannelNameSet(i, mps08_data.module[module_num].file[mps08_data.module[module_num].fileNumber].channel_name[ch_num]);
             }
         }
 
@@ -1925,7 +1925,7 @@ namespace MPS08B_Application
         {
             g0.waveScreen.ColorRefresh(ch, displaySettingValue, lineColor.getColor(ch), now_line_counter);
             g1.waveScreen.ColorRefresh(ch, displaySettingValue, lineColor.getColor(ch), now_line_counter);
-            MainValueList.valueGirdData[ch].ColorSet(lineColor.getBrush(ch));
+            MainValueList.valueGridData[ch].ColorSet(lineColor.getBrush(ch));
         }
 
         StringBuilder GetCursorLineMpaStr(double Time, ushort tag)
@@ -2094,7 +2094,7 @@ namespace MPS08B_Application
             return cmdClass.cmd_21_setting();
         }
 
-        public void MasterSettingReceive(bool calc_change, byte Sonsor_Unit)
+        public void MasterSettingReceive(bool calc_change, byte Sensor_Unit)
         {
             #region 計測時間指定受取周り
             if (calc_change)
@@ -2106,7 +2106,7 @@ namespace MPS08B_Application
                 //受信した計測時間 でグラフ軸を更新
             }
 
-            WaveUnitSet(Sonsor_Unit);
+            WaveUnitSet(Sensor_Unit);
             #endregion
 
             #region int Slave情報反映
@@ -2318,20 +2318,20 @@ namespace MPS08B_Application
                             {
                                 MonitorViewFlag[ch_num] = true;
                                 mainGraph.waveScreen.ch_chk[ch_num].Background = Brushes.Transparent;
-                                MainValueList.valueGirdData[ch_num].MaskSet(Brushes.Transparent);
+                                MainValueList.valueGridData[ch_num].MaskSet(Brushes.Transparent);
                             }
                             else
                             {
                                 MonitorViewFlag[ch_num] = false;
                                 mainGraph.waveScreen.ch_chk[ch_num].Background = Brushes.Gray;
-                                MainValueList.valueGirdData[ch_num].MaskSet(Brushes.Gray);
+                                MainValueList.valueGridData[ch_num].MaskSet(Brushes.Gray);
                             }
                         }
                         else
                         {
                             MonitorViewFlag[ch_num] = false;
                             mainGraph.waveScreen.ch_chk[ch_num].Background = Brushes.Gray;
-                            MainValueList.valueGirdData[ch_num].MaskSet(Brushes.Gray);
+                            MainValueList.valueGridData[ch_num].MaskSet(Brushes.Gray);
                         }
                         mp.SetAlarmFlag(monitor.alarm_flag);
                     }
@@ -3207,7 +3207,7 @@ namespace MPS08B_Application
                 mtMethodSettingWindow.MPS_FileWrite.Visibility = Visibility.Collapsed;
                 mtMethodSettingWindow.MPS_FileRead.Visibility = Visibility.Collapsed;
             }
-            mtMethodSettingWindow.UnitSpaceDirectry = admin.MT_UnitSpaceDirectory;
+            mtMethodSettingWindow.UnitSpaceDirectory = admin.MT_UnitSpaceDirectory;
             mtMethodSettingWindow.SettingsDirectory = admin.MT_SettingsDirectory;
             mtMethodSettingWindow.ShowDialog();
         }
@@ -3270,12 +3270,12 @@ namespace MPS08B_Application
                 monitor = ch_setting.monitor;
             }
 
-            public void FinalDataSe(CH_STATUS ch_s)
+            public void FinalDataSet(CH_STATUS ch_s)
             {
                 ch_status = ch_s;
             }
 
-            public void se(List<double> ni_data, uint samplingTime, bool end_flag)
+            public void DataSet(List<double> ni_data, uint samplingTime, bool end_flag)
             {
                 all_data.AddRange(ni_data);
                 foreach (double value in ni_data)
@@ -3325,7 +3325,7 @@ namespace MPS08B_Application
                     AverageVal = all_data.Average();
                 IntegralVal = LaminatedCalc;
 
-                // end_flag is set only by the 0D frame. FinalDataSe has already stored ch_status
+                // end_flag is set only by the 0D frame. FinalDataSet has already stored ch_status
                 // from the same batch. The unit's integral values are scaled by 1000 as they
                 // arrive.
                 if (end_flag)

@@ -167,7 +167,7 @@ namespace MPS08B_Application
                 oItem.Shape.SelectedIndex = (int)fItem.sensor.Shape.shape;
                 oItem.Diameter.Value = (decimal)fItem.sensor.Shape.RoundDiameter;
                 oItem.Width.Value = (decimal)fItem.sensor.Shape.RectWidth;
-                oItem.Heght.Value = (decimal)fItem.sensor.Shape.RectHeight;
+                oItem.Height.Value = (decimal)fItem.sensor.Shape.RectHeight;
                 oItem.Area.Value = (decimal)fItem.sensor.Shape.Area;
             }
         }
@@ -230,9 +230,9 @@ namespace MPS08B_Application
                     {
                         fileData.channel_setting[ch].sensor.Shape.RectWidth = (float)(sItem.Width.Value ?? 0);
                     }
-                    if (sItem.Heght.Value != null)
+                    if (sItem.Height.Value != null)
                     {
-                        fileData.channel_setting[ch].sensor.Shape.RectHeight = (float)(sItem.Heght.Value ?? 0);
+                        fileData.channel_setting[ch].sensor.Shape.RectHeight = (float)(sItem.Height.Value ?? 0);
                     }
                     if (sItem.Area.Value != null)
                     {

@@ -397,7 +397,7 @@ namespace MPS08B_Application
             public ComboBox Shape { get; } = new ComboBox { Width = 90 };
             public DecimalUpDown Diameter { get; } = new DecimalUpDown { Width = 70, Minimum = 0, Increment = 0.1m, FormatString = "F2" };
             public DecimalUpDown Width { get; } = new DecimalUpDown { Width = 70, Minimum = 0, Increment = 0.1m, FormatString = "F2" };
-            public DecimalUpDown Heght { get; } = new DecimalUpDown { Width = 70, Minimum = 0, Increment = 0.1m, FormatString = "F2" };
+            public DecimalUpDown Height { get; } = new DecimalUpDown { Width = 70, Minimum = 0, Increment = 0.1m, FormatString = "F2" };
             public DecimalUpDown Area { get; } = new DecimalUpDown { Width = 70, Minimum = 0, Increment = 0.1m, FormatString = "F2" };
 
             public sensor_sense(int row, Grid grid)
@@ -424,7 +424,7 @@ namespace MPS08B_Application
                 Shape.Items.Add("Rectangle");
                 Shape.Items.Add("Area");
 
-                FrameworkElement[] items = { ChannelName, SenseType, SenseVal, SenseHosei, Shape, Diameter, Width, Heght, Area };
+                FrameworkElement[] items = { ChannelName, SenseType, SenseVal, SenseHosei, Shape, Diameter, Width, Height, Area };
                 for (int i = 0; i < items.Length; i++)
                 {
                     items[i].Margin = new Thickness(2);
@@ -455,7 +455,7 @@ namespace MPS08B_Application
                 Shape.SelectedIndex = (s.Shape.shape < Shape.Items.Count) ? (int)s.Shape.shape : -1;
                 Diameter.Value = (decimal)s.Shape.RoundDiameter;
                 Width.Value = (decimal)s.Shape.RectWidth;
-                Heght.Value = (decimal)s.Shape.RectHeight;
+                Height.Value = (decimal)s.Shape.RectHeight;
                 Area.Value = (decimal)s.Shape.Area;
             }
 
@@ -470,7 +470,7 @@ namespace MPS08B_Application
                 if (Shape.SelectedIndex >= 0) s.Shape.shape = (uint)Shape.SelectedIndex;
                 if (Diameter.Value != null) s.Shape.RoundDiameter = (float)Diameter.Value.Value;
                 if (Width.Value != null) s.Shape.RectWidth = (float)Width.Value.Value;
-                if (Heght.Value != null) s.Shape.RectHeight = (float)Heght.Value.Value;
+                if (Height.Value != null) s.Shape.RectHeight = (float)Height.Value.Value;
                 if (Area.Value != null) s.Shape.Area = (float)Area.Value.Value;
                 return s;
             }
